@@ -1,0 +1,15 @@
+namespace VRC.Core
+{
+	/// <summary>
+	/// results holds only the entries in this response; totalCount is a separate field and can
+	/// differ from results.Count.
+	/// </summary>
+	public class ApiCalendarResults : ApiModel
+	{
+		[ApiField]
+		public System.Collections.Generic.List<APICalendarEntry> results { get; protected set; }
+
+		[ApiField]
+		public int totalCount { get; protected set; }
+	}
+}
