@@ -1,0 +1,17 @@
+// Part of the Unity engine stand-in (stubs/UnityEngine): the platforms Application.platform can name.
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+        tvOS = 31,
+        VisionOS = 47,
+    }
+}
