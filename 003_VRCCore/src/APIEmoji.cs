@@ -14,17 +14,17 @@ namespace VRC.Core
         public const string LOOP_STYLE_LINEAR = "linear";
         public const string LOOP_STYLE_PINGPONG = "pingpong";
 
-        [ApiField(Required = false)] public string fileId { get; set; }
-        [ApiField(Required = false)] public string imageUrl { get; set; }
-        [ApiField(Required = false)] public string animationStyle { get; set; }
-        [ApiField(Required = false)] public string maskTag { get; set; }
+        [ApiField(required = false)] public string fileId { get; set; }
+        [ApiField(required = false)] public string imageUrl { get; set; }
+        [ApiField(required = false)] public string animationStyle { get; set; }
+        [ApiField(required = false)] public string maskTag { get; set; }
 
-        [ApiField(Required = false)] public bool animated { get; set; }
-        [ApiField(Required = false)] public int frames { get; set; } = 1;
-        [ApiField(Required = false)] public int framesOverTime { get; set; } = 1;
-        [ApiField(Required = false)] public string loopStyle { get; set; }
+        [ApiField(required = false)] public bool animated { get; set; }
+        [ApiField(required = false)] public int frames { get; set; } = 1;
+        [ApiField(required = false)] public int framesOverTime { get; set; } = 1;
+        [ApiField(required = false)] public string loopStyle { get; set; }
 
-        [ApiField(Required = false)] public string assetBundleId { get; set; }
+        [ApiField(required = false)] public string assetBundleId { get; set; }
 
         public static void UploadEmoji(byte[] rawTextureData, string animationStyle, string maskTag, Action<ApiModelContainer<APIEmoji>> successCallback,
                                        Action<string> errorCallback)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BestHTTP;
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 using UnityEngine;
 
 namespace VRC.Core;

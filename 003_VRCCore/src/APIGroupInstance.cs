@@ -1,4 +1,4 @@
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 using System.Collections.Generic;
 
 namespace VRC.Core

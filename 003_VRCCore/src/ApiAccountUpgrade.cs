@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 using JetBrains.Annotations;
 using UpdateDelegator;
 

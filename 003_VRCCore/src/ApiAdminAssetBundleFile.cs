@@ -1,4 +1,4 @@
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 using UnityEngine;
 using BestHTTP.Timings;
 using JetBrains.Annotations;

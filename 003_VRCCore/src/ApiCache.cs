@@ -1,4 +1,4 @@
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using System;
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 
 namespace VRC.Core
 {

@@ -2,7 +2,7 @@ using System;
 using BestHTTP.Forms;
 using System.Collections.Generic;
 using BestHTTP.JSON.LitJson;
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 using BestHTTP;
 using UnityEngine;
 

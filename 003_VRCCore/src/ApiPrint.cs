@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BestHTTP.Forms;
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 
 namespace VRC.Core
 {

@@ -4,7 +4,7 @@ using System.Data;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using BestHTTP;
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 using Cysharp.Threading.Tasks;
 
 namespace VRC.Core

@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using BestHTTP.JSON;
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 using UnityEngine.Assertions;
 using VRC.Core.Config.Interfaces;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 using BestHTTP;
 
 namespace VRC.Core

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BestHTTP;
-using BestHTTP.JSON.Json;
+using static BestHTTP.JSON.Json;
 using Cysharp.Threading.Tasks;
 using JetBrains.Annotations;
 
