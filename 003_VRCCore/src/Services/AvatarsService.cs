@@ -303,7 +303,7 @@ namespace VRC.Core.Services
                 c =>
                 {
                     if (c is ApiModelContainer<ApiAvatarStyle> styleContainer)
-                        tcs.TrySetResult(styleContainer.Model);
+                        tcs.TrySetResult(styleContainer.Model as ApiAvatarStyle);
                     else
                         tcs.TrySetException(new Exception("Response was not a list"));
                 },

@@ -1,0 +1,9 @@
+namespace VRC.Core
+{
+    public class ApiAvatar : ApiContentModel<ApiAvatar>
+    {
+        public ApiAvatar() : base("avatars")
+        {
+        }
+    }
+}

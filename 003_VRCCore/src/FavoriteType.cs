@@ -1,0 +1,9 @@
+namespace VRC.Core
+{
+    public enum FavoriteType
+    {
+        Avatar,
+        World,
+        Friend
+    }
+}

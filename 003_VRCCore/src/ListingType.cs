@@ -1,0 +1,7 @@
+namespace VRC.Core
+{
+    public enum ListingType
+    {
+        Unknown
+    }
+}
