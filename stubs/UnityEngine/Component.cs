@@ -1,6 +1,5 @@
 // Part of the Unity engine stand-in (stubs/UnityEngine): a component attached to a game object.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

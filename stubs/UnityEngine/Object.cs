@@ -1,6 +1,4 @@
 // Part of the Unity engine stand-in (stubs/UnityEngine): the base of every engine object.
-using System;
-
 namespace UnityEngine
 {
     /// <summary>
@@ -35,13 +33,13 @@ namespace UnityEngine
             DestroyImmediate(obj);
         }
 
+        /// <summary>A null or already destroyed object is left alone.</summary>
         public static void DestroyImmediate(Object obj)
         {
-            if (obj == null)
+            if (obj != null)
             {
-                throw new ArgumentNullException(nameof(obj));
+                obj.OnDestroyObject();
             }
-            obj.OnDestroyObject();
         }
 
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
