@@ -1,0 +1,11 @@
+// Part of the Unity editor stand-in (stubs/UnityEditor): the icon of a help box.
+namespace UnityEditor
+{
+    public enum MessageType
+    {
+        None,
+        Info,
+        Warning,
+        Error
+    }
+}

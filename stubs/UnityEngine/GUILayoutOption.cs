@@ -1,0 +1,7 @@
+// Part of the Unity engine stand-in (stubs/UnityEngine): a layout option (the stand-in's layout ignores them).
+namespace UnityEngine
+{
+    public sealed class GUILayoutOption
+    {
+    }
+}
