@@ -11,8 +11,6 @@ namespace VRC.Core
     {
         readonly List<T> heap = new List<T>();
 
-        public int Count => heap.Count;
-
         public void Push(T item)
         {
             heap.Add(item);
