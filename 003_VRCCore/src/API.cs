@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using BestHTTP;
 using BestHTTP.Forms;
+using BestHTTP.SecureProtocol.Org.BouncyCastle.Asn1.X509;
 using UpdateDelegator;
 using static BestHTTP.JSON.Json;
 
@@ -44,9 +45,20 @@ namespace VRC.Core
         /// </summary>
         public static FavoriteLists Favorites { get; } = new FavoriteLists();
 
-        static readonly HttpClient cookieClient = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        static readonly HttpClient cookieClient = new HttpClient(Verified(new HttpClientHandler { CookieContainer = new CookieContainer() }));
 
-        static readonly HttpClient plainClient = new HttpClient(new HttpClientHandler { UseCookies = false });
+        static readonly HttpClient plainClient = new HttpClient(Verified(new HttpClientHandler { UseCookies = false }));
+
+        /// <summary>
+        /// Creates the certificate verifier once and has it judge the server's chain on every HTTPS connection.
+        /// </summary>
+        static HttpClientHandler Verified(HttpClientHandler handler)
+        {
+            if (ApiCertificateVerifier.Instance == null) ApiCertificateVerifier.Initialize();
+            handler.ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => ApiCertificateVerifier.Instance.IsValid(request.RequestUri,
+                chain.ChainElements.Select(element => X509CertificateStructure.GetInstance(element.Certificate.RawData)).ToArray());
+            return handler;
+        }
 
         /// <summary>
         /// Request parameters as SendRequest takes them.
