@@ -94,8 +94,8 @@ public static class Program
     }
 
     /// <summary>
-    /// Unity's part after the load hooks and the scene: the inspector from CreateEditor, a draw, the host's input on the next draw (and the
-    /// constraint update that follows when the constraint is active), then the reload hook.
+    /// Unity's part after the load hooks and the scene: the inspector from CreateEditor, a draw, the host's input on
+    /// the next draw (and the constraint update that follows when the constraint is active), then the reload hook.
     /// </summary>
     private static void Inspect(Object target, string[] inputs, Object[] scene, Action printState)
     {
