@@ -77,6 +77,7 @@ namespace VRC.Core
 			httpmultiPartForm.AddBinaryData("file", rawTextureData, "sticker", "image/png");
 			// Every upload from this class goes to file/image with the tag sticker.
 			httpmultiPartForm.AddField("tag", "sticker");
+			httpmultiPartForm.AddField("animationStyle", animationStyle);
 			httpmultiPartForm.AddField("maskTag", maskTag);
 			API.SendPostFormRequest(endpoint, apiModelContainer, httpmultiPartForm, null, false, UpdateDelegator.JobPriority.ApiMetadata, null);
 		}
