@@ -777,6 +777,7 @@ namespace VRC.Core
                             if (currentTime - lastPostTime >= MinPostIntervalSeconds)
                             {
                                 _postInProgress = true;
+                                _lastPostTime = currentTime;
                                 haveLock = true;
                             }
                         }

@@ -88,7 +88,7 @@ namespace ApiServer
             lock (requests) requests.Add(seen);
             log.WriteLine(string.Join(" ", new[] { seen.Method, "/" + seen.Path, seen.Query, seen.Body }.Where(s => s.Length > 0)));
 
-            var (status, reply) = Answer(method, path, body);
+            var (status, reply) = Answer(method, path, query, body);
             var bytes = Encoding.UTF8.GetBytes(reply?.ToJsonString() ?? "null");
             context.Response.StatusCode = status;
             context.Response.ContentType = "application/json";
@@ -97,7 +97,7 @@ namespace ApiServer
             context.Response.Close();
         }
 
-        (int, JsonNode) Answer(string method, string path, JsonNode body)
+        (int, JsonNode) Answer(string method, string path, string query, JsonNode body)
         {
             lock (documents)
             {
@@ -107,7 +107,7 @@ namespace ApiServer
                 switch (method)
                 {
                     case "GET" when document != null:
-                        return (200, document.DeepClone());
+                        return (200, Page(document.DeepClone(), query));
                     case "POST":
                         documents[path] = body?.DeepClone();
                         return (200, body);
@@ -124,6 +124,18 @@ namespace ApiServer
                         return (404, new JsonObject { ["error"] = new JsonObject { ["message"] = message, ["status_code"] = 404 } });
                 }
             }
+        }
+
+        /// <summary>
+        /// An array read with n or offset in the query gives that page of it, as the API pages lists.
+        /// </summary>
+        static JsonNode Page(JsonNode document, string query)
+        {
+            var args = System.Web.HttpUtility.ParseQueryString(query);
+            if (document is not JsonArray items || args["n"] == null && args["offset"] == null) return document;
+            int offset = int.TryParse(args["offset"], out var skip) ? skip : 0;
+            int count = int.TryParse(args["n"], out var take) ? take : items.Count;
+            return new JsonArray(items.Skip(offset).Take(count).Select(item => item?.DeepClone()).ToArray());
         }
 
         /// <summary>
