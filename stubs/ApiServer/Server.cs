@@ -102,7 +102,7 @@ namespace ApiServer
             lock (documents)
             {
                 if (replies.TryGetValue(method + " " + path, out var seeded))
-                    return (seeded?["error"]?["status_code"]?.GetValue<int>() ?? 200, seeded?.DeepClone());
+                    return ((seeded as JsonObject)?["error"]?["status_code"]?.GetValue<int>() ?? 200, seeded?.DeepClone());
                 documents.TryGetValue(path, out var document);
                 switch (method)
                 {
