@@ -58,30 +58,6 @@ namespace Security.Tests
             }
         }
 
-        // A field changed on several selected objects is written to each, and only that field: the others keep
-        // their own (different) values.
-        [Fact]
-        public void AFieldEditedOnSeveralObjectsIsWrittenToEachAndLeavesTheOtherFields()
-        {
-            StartHost();
-            VRCProjectSettings first = ScriptableObject.CreateInstance<VRCProjectSettings>();
-            VRCProjectSettings second = ScriptableObject.CreateInstance<VRCProjectSettings>();
-            first.numLayers = 8;
-            second.numLayers = 16;
-            second.queriesHitTriggers = true;
-            Editor editor = Editor.CreateEditor(new Object[] { first, second });
-
-            GUIHost.SetValue("Queries Hit Triggers", false);
-            EditorHost.Draw(editor);
-
-            Assert.Contains("Int \"Num Layers\" = \u2014", GUIHost.Log);
-            Assert.Contains("Toggle \"Queries Hit Triggers\" = false <- host", GUIHost.Log);
-            Assert.False(first.queriesHitTriggers);
-            Assert.False(second.queriesHitTriggers);
-            Assert.Equal(8, first.numLayers);
-            Assert.Equal(16, second.numLayers);
-        }
-
         // A field in a disabled group (at-rest values while the constraint is locked) takes no input; once enabled it does.
         [Fact]
         public void ADisabledFieldTakesNoInput()

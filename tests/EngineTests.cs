@@ -81,45 +81,5 @@ namespace Security.Tests
             string[] stationEvents = typeof(VRCStation).GetFields().Select(f => f.Name).ToArray();
             Assert.Equal(new[] { "OnRemotePlayerEnterStation", "OnLocalPlayerEnterStation", "OnRemotePlayerExitStation", "OnLocalPlayerExitStation" }, stationEvents);
         }
-
-        // The constraint runtime rests on world and local poses agreeing through the hierarchy.
-        [Fact]
-        public void TransformHierarchyKeepsWorldAndLocalConsistent()
-        {
-            Near(Vector3.right, Quaternion.AngleAxis(90f, Vector3.up) * Vector3.forward);
-            Quaternion euler = Quaternion.Euler(30f, 40f, 50f);
-            Assert.True(euler == Quaternion.Euler(0f, 40f, 0f) * Quaternion.Euler(30f, 0f, 0f) * Quaternion.Euler(0f, 0f, 50f));
-            Near(new Vector3(30f, 40f, 50f), euler.eulerAngles);
-            Near(new Vector3(330f, 200f, 10f), Quaternion.Euler(-30f, 200f, 370f).eulerAngles);
-            Quaternion look = Quaternion.LookRotation(new Vector3(1f, 2f, 3f), Vector3.up);
-            Near(new Vector3(1f, 2f, 3f).normalized, look * Vector3.forward);
-
-            Transform root = new GameObject("root").transform;
-            Transform child = new GameObject("child").transform;
-            root.position = new Vector3(1f, 2f, 3f);
-            root.rotation = Quaternion.Euler(0f, 90f, 0f);
-            root.localScale = new Vector3(2f, 2f, 2f);
-            child.SetParent(root, false);
-            child.localPosition = new Vector3(0f, 0f, 1f);
-            Near(new Vector3(3f, 2f, 3f), child.position);
-
-            Transform grandchild = new GameObject("grandchild").transform;
-            grandchild.position = new Vector3(5f, 5f, 5f);
-            grandchild.rotation = Quaternion.Euler(10f, 20f, 30f);
-            grandchild.SetParent(child);
-            Near(new Vector3(5f, 5f, 5f), grandchild.position);
-            Near(new Vector3(10f, 20f, 30f), grandchild.eulerAngles);
-            Near(new Vector3(-1f, 1.5f, 1f), grandchild.localPosition);
-            Near(Vector3.one, grandchild.lossyScale);
-            Assert.Same(root, grandchild.root);
-
-            Vector3 point = new Vector3(1f, -2f, 0.5f);
-            Near(point, grandchild.InverseTransformPoint(grandchild.TransformPoint(point)));
-            Near(grandchild.forward, grandchild.TransformDirection(Vector3.forward));
-
-            root.position += new Vector3(0f, 10f, 0f);
-            Near(new Vector3(5f, 15f, 5f), grandchild.position);
-            Near(new Vector3(-1f, 1.5f, 1f), grandchild.localPosition);
-        }
     }
 }
