@@ -168,12 +168,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
-
         /// <summary>Local point to world: scaled, rotated and moved by this transform, then by each parent.</summary>
         public Vector3 TransformPoint(Vector3 position)
         {
