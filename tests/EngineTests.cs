@@ -48,6 +48,8 @@ namespace Security.Tests
             Assert.Equal("Dictionary<String, List<Int32>>", type.GetFriendlyGenericTypeName());
             Assert.Equal("System.Collections.Generic.Dictionary<System.String, System.Collections.Generic.List<System.Int32>>", type.GetFriendlyGenericTypeName(true));
             Assert.Equal("Int32", typeof(int).GetFriendlyGenericTypeName());
+            // A nested type shows its declaring type's arguments there, not on its own name.
+            Assert.Equal("Dictionary<String, Int32>.KeyCollection", typeof(Dictionary<string, int>.KeyCollection).GetFriendlyGenericTypeName());
         }
 
         // Job 2: every SDK3 component goes on a game object; RequireComponent and DisallowMultipleComponent hold.

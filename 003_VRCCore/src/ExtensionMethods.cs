@@ -85,17 +85,26 @@ namespace VRC.Core
             {
                 name = name.Substring(0, tick);
             }
+            Type[] arguments = t.IsGenericType ? t.GetGenericArguments() : Type.EmptyTypes;
+            int inherited = 0;
             if (t.IsNested)
             {
-                name = GetFriendlyGenericTypeName(t.DeclaringType, includeNamespaces) + "." + name;
+                // A nested type carries its declaring types' arguments first; each type shows its own.
+                Type declaring = t.DeclaringType;
+                inherited = declaring.IsGenericTypeDefinition ? declaring.GetGenericArguments().Length : 0;
+                if (inherited > 0)
+                {
+                    declaring = declaring.MakeGenericType(arguments.Take(inherited).ToArray());
+                }
+                name = GetFriendlyGenericTypeName(declaring, includeNamespaces) + "." + name;
             }
             else if (includeNamespaces && !string.IsNullOrEmpty(t.Namespace))
             {
                 name = t.Namespace + "." + name;
             }
-            if (t.IsGenericType)
+            if (arguments.Length > inherited)
             {
-                name += "<" + string.Join(", ", t.GetGenericArguments().Select(a => GetFriendlyGenericTypeName(a, includeNamespaces))) + ">";
+                name += "<" + string.Join(", ", arguments.Skip(inherited).Select(a => GetFriendlyGenericTypeName(a, includeNamespaces))) + ">";
             }
             return name;
         }
