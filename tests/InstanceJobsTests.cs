@@ -32,7 +32,8 @@ namespace Security.Tests
         {
             string location = "wrld_1:12345~region(eu)";
             using var server = new StandInServer($$"""
-                {"instances/{{location}}": {{Instance(location, ", \"displayName\": \"Hangout\"")}}, "instances/wrld_2:wrld_2": {{Instance("wrld_2:wrld_2")}} }
+                {"instances/{{location}}": {{Instance(location, ", \"displayName\": \"Hangout\"")}}, "instances/wrld_2:wrld_2": {{Instance("wrld_2:wrld_2")}},
+                 "instances/wrld_1:777": {{Instance("wrld_1:778")}} }
                 """);
             var byWorld = new ApiWorldInstance(new ApiWorld { id = "wrld_2" }, "wrld_2");
 
@@ -40,15 +41,18 @@ namespace Security.Tests
             var again = await StandInServer.Call<ApiWorldInstance>(done => ApiWorldInstance.CreateOrFetch(location, done, _ => done(null)));
             var missing = await StandInServer.Call<string>(done => ApiWorldInstance.CreateOrFetch("wrld_1:999", _ => done(null), done));
             var world = await Task.Run(async () => await byWorld.CreateOrFetchAsync()).WaitAsync(TimeSpan.FromSeconds(10));
+            var moved = await StandInServer.Call<string>(done => ApiWorldInstance.CreateOrFetch("wrld_1:777", _ => done(null), done));
             var local = await StandInServer.Call<ApiWorldInstance>(done => ApiWorldInstance.CreateOrFetch("local:0:1", done, _ => done(null)));
 
             Assert.Equal(("Hangout", 4, NetworkRegion.Europe, InstanceAccessType.Public), (first.displayName, first.count, first.region, first.type));
             Assert.Same(first, again);
             Assert.Equal("GET /instances/wrld_1:999: nothing here", missing);
+            // The model's own setter refuses a reply for another instance, and its message reaches the caller.
+            Assert.Equal("An exception was caught when filling the model: Attempted to change instance ID for an existing instance (Parameter '_location')", moved);
             Assert.Equal(("wrld_2:wrld_2", 32), (world.id, world.capacity));
             Assert.NotSame(byWorld, world);
             Assert.Null(local);
-            Assert.Equal(new[] { "GET instances/" + location, "GET instances/wrld_1:999", "GET instances/wrld_2:wrld_2" }, server.Requests.Select(r => $"{r.Method} {r.Path}"));
+            Assert.Equal(new[] { "GET instances/" + location, "GET instances/wrld_1:999", "GET instances/wrld_2:wrld_2", "GET instances/wrld_1:777" }, server.Requests.Select(r => $"{r.Method} {r.Path}"));
         }
 
         [Fact]
