@@ -59,6 +59,37 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void OtherHostsPassThePlatformChainCheckOfATrustedRootWithoutARevocationLookup()
+        {
+            using var rootKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+            var rootRequest = new CertificateRequest("CN=Test Root", rootKey, HashAlgorithmName.SHA256);
+            rootRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
+            using var root = rootRequest.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(2));
+            using var leafKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+            var leafRequest = new CertificateRequest("CN=files.example", leafKey, HashAlgorithmName.SHA256);
+            var names = new SubjectAlternativeNameBuilder();
+            names.AddDnsName("files.example");
+            leafRequest.CertificateExtensions.Add(names.Build());
+            using var leaf = leafRequest.Create(root, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1), new byte[] { 9 });
+            var chain = new[] { X509CertificateStructure.GetInstance(leaf.RawData), X509CertificateStructure.GetInstance(root.RawData) };
+
+            // The leaf names no revocation list; the machine trusts the root for the length of the test.
+            using var trusted = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            trusted.Open(OpenFlags.ReadWrite);
+            using var rootPublic = X509CertificateLoader.LoadCertificate(root.RawData);
+            trusted.Add(rootPublic);
+            try
+            {
+                Assert.True(Verifier().IsValid(new Uri("https://files.example/a.png"), chain));
+                Assert.False(Verifier().IsValid(new Uri("https://other.example/a.png"), chain));
+            }
+            finally
+            {
+                trusted.Remove(rootPublic);
+            }
+        }
+
+        [Fact]
         public void WebRequestHandlerAcceptsOnlyAPinnedKeyAndRefusesWhatItCannotRead()
         {
             using var pinned = PinnedKey();

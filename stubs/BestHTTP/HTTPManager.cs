@@ -23,6 +23,8 @@ namespace BestHTTP
                 try
                 {
                     using var chain = new X509Chain();
+                    // As the platform's default HTTPS check: no revocation lookup.
+                    chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
                     chain.ChainPolicy.ExtraStore.AddRange(chainCerts.Skip(1).ToArray());
                     return chain.Build(chainCerts[0]) && chainCerts[0].MatchesHostname(targetUri.Host);
                 }
