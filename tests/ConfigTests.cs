@@ -114,7 +114,9 @@ namespace Security.Tests
                 {
                     if (ApiCache.Count < counts[^1]) removedAt.Add(clock - 5000);
                     counts.Add(ApiCache.Count);
-                    clock += (long)Assert.IsType<UnityEngine.WaitForSeconds>(task.Current).seconds;
+                    // The coroutine waits ten seconds between runs; the clock plays the host's wait.
+                    Assert.IsType<UnityEngine.WaitForSeconds>(task.Current);
+                    clock += 10;
                 }
                 Assert.Equal(new long[] { 60, 180 }, removedAt);
             }

@@ -92,7 +92,8 @@ namespace Security.Tests
 
         private static void Near(Quaternion expected, Quaternion actual)
         {
-            Assert.True(Quaternion.Angle(expected, actual) < 0.05f, "expected " + expected.eulerAngles + ", was " + actual.eulerAngles);
+            Near(expected * Vector3.forward, actual * Vector3.forward);
+            Near(expected * Vector3.up, actual * Vector3.up);
         }
 
         // Job 1: each of the six inspectors draws its controls, its own between the shared ones.
@@ -324,7 +325,7 @@ namespace Security.Tests
 
             Rect header = GUIHost.RectOf("Sources");
             Event.current.mousePosition = new Vector2(header.x + 1f, header.y + 1f);
-            DragAndDrop.objectReferences = new Object[] { a.gameObject, new Texture2D(1, 1), b };
+            DragAndDrop.objectReferences = new Object[] { a.gameObject, new Texture2D(1, 1, TextureFormat.RGBA32, false), b };
             GUIHost.ClearLog();
             EditorHost.Draw(editor, EventType.DragPerform);
             DragAndDrop.objectReferences = new Object[0];
@@ -492,7 +493,7 @@ namespace Security.Tests
             var cases = new (VRCConstraintBase.WorldUpType type, Vector3 up)[]
             {
                 (VRCConstraintBase.WorldUpType.SceneUp, Vector3.up),
-                (VRCConstraintBase.WorldUpType.ObjectUp, Vector3.down),
+                (VRCConstraintBase.WorldUpType.ObjectUp, new Vector3(0f, -1f, 0f)),
                 (VRCConstraintBase.WorldUpType.ObjectRotationUp, Vector3.up),
                 (VRCConstraintBase.WorldUpType.VectorUp, Vector3.right),
                 (VRCConstraintBase.WorldUpType.None, Vector3.up),
@@ -508,7 +509,7 @@ namespace Security.Tests
             // Aiming up with the up axis to the left is a turn about Z; Y is left at its at-rest angle.
             aim.AffectsRotationY = false;
             aim.RotationAtRest = new Vector3(0f, 30f, 0f);
-            aim.WorldUpVector = Vector3.left;
+            aim.WorldUpVector = new Vector3(-1f, 0f, 0f);
             source.position = new Vector3(0f, 5f, 0f);
             VRCAvatarDynamicsScheduler.UpdateConstraints();
             Near(Quaternion.Euler(0f, 30f, 90f), aim.transform.rotation);
@@ -528,12 +529,12 @@ namespace Security.Tests
             Lock(lookAt);
             VRCAvatarDynamicsScheduler.UpdateConstraints();
             Near(Vector3.forward, lookAt.transform.forward);
-            Near(Vector3.left, lookAt.transform.up);
+            Near(new Vector3(-1f, 0f, 0f), lookAt.transform.up);
 
             lookAt.UseUpTransform = true;
             source.position = new Vector3(0f, 0f, -5f);
             VRCAvatarDynamicsScheduler.UpdateConstraints();
-            Near(Vector3.back, lookAt.transform.forward);
+            Near(new Vector3(0f, 0f, -1f), lookAt.transform.forward);
             Near(Vector3.right, lookAt.transform.up);
         }
 

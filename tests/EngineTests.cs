@@ -21,8 +21,8 @@ namespace Security.Tests
             GameObject avatar = new GameObject("Avatar");
             GameObject armature = new GameObject("Armature");
             GameObject hips = new GameObject("Hips");
-            armature.transform.SetParent(avatar.transform);
-            hips.transform.SetParent(armature.transform);
+            armature.transform.SetParent(avatar.transform, true);
+            hips.transform.SetParent(armature.transform, true);
 
             Assert.Equal("Avatar/Armature/Hips", hips.transform.GetHierarchyPath());
             Assert.Equal("Armature/Hips", hips.transform.GetHierarchyPath(armature.transform));
@@ -36,7 +36,7 @@ namespace Security.Tests
             hips.transform.localScale = new Vector3(2f, 2f, 2f);
             hips.transform.Reset();
             Near(Vector3.zero, hips.transform.localPosition);
-            Assert.True(hips.transform.localRotation == Quaternion.identity);
+            Assert.Equal(Quaternion.identity, hips.transform.localRotation);
             Near(Vector3.one, hips.transform.localScale);
 
             AudioSource added = hips.GetOrAddComponent<AudioSource>();

@@ -16,11 +16,6 @@ namespace VRC.SDKBase
         public static bool TrackSessions { get; private set; }
         public static string UserId { get; private set; }
 
-        public static IReadOnlyDictionary<string, object> UserProperties
-        {
-            get { lock (Gate) return new Dictionary<string, object>(userProperties); }
-        }
-
         /// <summary>
         /// Every event sent so far, oldest first.
         /// </summary>

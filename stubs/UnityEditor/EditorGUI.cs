@@ -186,8 +186,7 @@ namespace UnityEditor
                 case SerializedPropertyType.Vector3:
                     return Field("Vector3", position, property, label, property.vector3Value, v => property.vector3Value = v);
                 case SerializedPropertyType.String:
-                case SerializedPropertyType.Vector2:
-                    return Field(property.propertyType == SerializedPropertyType.String ? "Text" : "Vector2", position, property, label, property.boxedValue, v => property.boxedValue = v);
+                    return Field("Text", position, property, label, property.boxedValue, v => property.boxedValue = v);
             }
             string kind = property.isArray ? "Array(" + property.arraySize + ")" : "Foldout";
             Rect line = new Rect(position) { height = EditorGUIUtility.singleLineHeight };

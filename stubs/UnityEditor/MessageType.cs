@@ -3,9 +3,6 @@ namespace UnityEditor
 {
     public enum MessageType
     {
-        None,
-        Info,
-        Warning,
-        Error
+        Warning
     }
 }

@@ -81,10 +81,6 @@ namespace UnityEditor
                 {
                     return SerializedPropertyType.ObjectReference;
                 }
-                if (type == typeof(Vector2))
-                {
-                    return SerializedPropertyType.Vector2;
-                }
                 return type == typeof(Vector3) ? SerializedPropertyType.Vector3 : SerializedPropertyType.Generic;
             }
         }
@@ -263,7 +259,7 @@ namespace UnityEditor
                     path += ".Array." + part;
                     continue;
                 }
-                if (element != null || SerializedFields.IsLeaf(type) && type != typeof(Vector2) && type != typeof(Vector3)
+                if (element != null || SerializedFields.IsLeaf(type) && type != typeof(Vector3)
                     && !(steps.Count == 0 && typeof(Object).IsAssignableFrom(type)))
                 {
                     return null;

@@ -10,7 +10,6 @@ namespace UnityEditor
         String = 3,
         ObjectReference = 5,
         Enum = 7,
-        Vector2 = 8,
         Vector3 = 9,
         ArraySize = 12
     }

@@ -5,8 +5,8 @@ namespace UnityEngine
 {
     public static class Application
     {
-        /// <summary>False (edit mode) unless the host sets it; the setter is the host's hook, Unity's own is read-only.</summary>
-        public static bool isPlaying { get; set; }
+        /// <summary>False: the stand-in plays the editor in edit mode.</summary>
+        public static bool isPlaying { get; }
 
         public static string unityVersion
         {

@@ -3,10 +3,6 @@ namespace UnityEngine
 {
     public class GUIContent
     {
-        public GUIContent()
-        {
-        }
-
         public GUIContent(string text)
         {
             this.text = text;

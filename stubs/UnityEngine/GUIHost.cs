@@ -48,7 +48,7 @@ namespace UnityEngine
         /// <summary>Nesting of children, list elements and multi-fields, added to the indent of the log.</summary>
         internal static int depth;
 
-        public static int ScreenWidth { get; set; } = 400;
+        public static int ScreenWidth { get; } = 400;
 
         public static IReadOnlyList<string> Log
         {

@@ -10,10 +10,6 @@ namespace UnityEngine
         private readonly List<Component> components = new List<Component>();
         private readonly Transform ownTransform;
 
-        public GameObject() : this("New Game Object")
-        {
-        }
-
         public GameObject(string name)
         {
             this.name = name;
@@ -22,22 +18,9 @@ namespace UnityEngine
             components.Add(ownTransform);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type type in components)
-            {
-                AddComponent(type);
-            }
-        }
-
         public Transform transform
         {
             get { return ownTransform; }
-        }
-
-        public GameObject gameObject
-        {
-            get { return this; }
         }
 
         public T AddComponent<T>() where T : Component
@@ -51,10 +34,6 @@ namespace UnityEngine
         /// </summary>
         public Component AddComponent(Type componentType)
         {
-            if (destroyed)
-            {
-                throw new InvalidOperationException("The game object has been destroyed.");
-            }
             if (componentType == null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract || componentType.IsGenericTypeDefinition)
             {
                 Debug.LogError("AddComponent asking for invalid type " + componentType);
@@ -68,23 +47,18 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in componentType.GetCustomAttributes<RequireComponent>(true))
             {
-                foreach (Type required in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                Type required = require.m_Type0;
+                if (required != null && GetComponent(required) == null && AddComponent(required) == null)
                 {
-                    if (required != null && GetComponent(required) == null && AddComponent(required) == null)
-                    {
-                        Debug.LogError("Can't add component '" + componentType.Name + "' to " + name + " because its required component '" + required.Name + "' could not be added.");
-                        return null;
-                    }
+                    Debug.LogError("Can't add component '" + componentType.Name + "' to " + name + " because its required component '" + required.Name + "' could not be added.");
+                    return null;
                 }
             }
             Component component = (Component)Activator.CreateInstance(componentType, true);
             component.owner = this;
             components.Add(component);
             SendMessageTo(component, "Awake");
-            if (!(component is Behaviour behaviour) || behaviour.enabled)
-            {
-                SendMessageTo(component, "OnEnable");
-            }
+            SendMessageTo(component, "OnEnable");
             return component;
         }
 
@@ -129,12 +103,6 @@ namespace UnityEngine
             return null;
         }
 
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
         public T[] GetComponents<T>()
         {
             List<T> found = new List<T>();
@@ -151,37 +119,6 @@ namespace UnityEngine
         public Component[] GetComponents(Type type)
         {
             return components.FindAll(type.IsInstanceOfType).ToArray();
-        }
-
-        internal void RemoveComponent(Component component)
-        {
-            if (components.Remove(component))
-            {
-                if (!(component is Behaviour behaviour) || behaviour.enabled)
-                {
-                    SendMessageTo(component, "OnDisable");
-                }
-                SendMessageTo(component, "OnDestroy");
-            }
-        }
-
-        /// <summary>Destroys the children's game objects, then this object's components, and leaves the parent.</summary>
-        internal override void OnDestroyObject()
-        {
-            if (destroyed)
-            {
-                return;
-            }
-            destroyed = true;
-            for (int i = ownTransform.childCount - 1; i >= 0; i--)
-            {
-                DestroyImmediate(ownTransform.GetChild(i).gameObject);
-            }
-            for (int i = components.Count - 1; i >= 0; i--)
-            {
-                components[i].OnDestroyObject();
-            }
-            ownTransform.DetachFromParent();
         }
 
         /// <summary>Calls a parameterless instance method of that name (any access level, most derived first) if the object has one.</summary>

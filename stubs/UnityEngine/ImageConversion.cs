@@ -9,7 +9,7 @@ namespace UnityEngine
         /// Takes the width and height from a PNG's IHDR header and, as Unity does for PNG, switches the texture to
         /// ARGB32. Data that is not a PNG with a valid header leaves the texture as it was and returns false.
         /// </summary>
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable)
+        public static bool LoadImage(this Texture2D tex, byte[] data)
         {
             if (data == null || data.Length < 24)
             {
@@ -37,11 +37,6 @@ namespace UnityEngine
             tex.height = height;
             tex.format = TextureFormat.ARGB32;
             return true;
-        }
-
-        public static bool LoadImage(this Texture2D tex, byte[] data)
-        {
-            return LoadImage(tex, data, false);
         }
 
         private static int ReadBigEndian(byte[] data, int offset)

@@ -18,11 +18,6 @@ namespace UnityEngine
             return value < min ? min : value > max ? max : value;
         }
 
-        public static float Clamp01(float value)
-        {
-            return Clamp(value, 0f, 1f);
-        }
-
         /// <summary>Wraps t into [0, length).</summary>
         public static float Repeat(float t, float length)
         {

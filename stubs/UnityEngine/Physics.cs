@@ -7,9 +7,6 @@ namespace UnityEngine
     {
         private static readonly uint[] ignoredLayers = new uint[32];
 
-        /// <summary>Whether raycasts and other queries hit trigger colliders; true by default as in Unity.</summary>
-        public static bool queriesHitTriggers { get; set; } = true;
-
         /// <summary>Makes the two layers ignore (or again meet) each other; the matrix stays symmetric.</summary>
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore)
         {
@@ -25,11 +22,6 @@ namespace UnityEngine
                 ignoredLayers[layer1] &= ~(1u << layer2);
                 ignoredLayers[layer2] &= ~(1u << layer1);
             }
-        }
-
-        public static void IgnoreLayerCollision(int layer1, int layer2)
-        {
-            IgnoreLayerCollision(layer1, layer2, true);
         }
 
         public static bool GetIgnoreLayerCollision(int layer1, int layer2)

@@ -7,13 +7,11 @@ namespace UnityEngine
 {
     /// <summary>
     /// Unity's rotation. Euler angles are in degrees and applied Z, then X, then Y (q = qY * qX * qZ); a * b turns
-    /// by b first, then by a. == is true when the dot product exceeds 1 - 1e-6.
+    /// by b first, then by a.
     /// </summary>
     [Serializable]
     public struct Quaternion : IEquatable<Quaternion>
     {
-        public const float kEpsilon = 0.000001f;
-
         public float x;
         public float y;
         public float z;
@@ -41,23 +39,10 @@ namespace UnityEngine
 
         public Quaternion normalized { get { return Normalize(this); } }
 
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
         public static Quaternion Normalize(Quaternion q)
         {
             float mag = (float)Math.Sqrt(Dot(q, q));
             return mag < Mathf.Epsilon ? identity : new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
-        }
-
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
         }
 
         public static float Dot(Quaternion a, Quaternion b)
@@ -118,10 +103,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Wrap(ex * Mathf.Rad2Deg), Wrap(ey * Mathf.Rad2Deg), Wrap(ez * Mathf.Rad2Deg));
             }
-            set
-            {
-                this = Euler(value);
-            }
         }
 
         private static float Wrap(float degrees)
@@ -134,7 +115,7 @@ namespace UnityEngine
         public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
         {
             Vector3 f = forward.normalized;
-            if (f == Vector3.zero)
+            if (f.sqrMagnitude == 0f)
             {
                 return identity;
             }
@@ -143,7 +124,7 @@ namespace UnityEngine
             {
                 return FromToRotation(Vector3.forward, f);
             }
-            r.Normalize();
+            r = r.normalized;
             Vector3 u = Vector3.Cross(f, r);
             // System.Numerics matrices take row vectors, so the basis vectors go in as rows.
             System.Numerics.Matrix4x4 m = new System.Numerics.Matrix4x4(
@@ -152,11 +133,6 @@ namespace UnityEngine
                 f.x, f.y, f.z, 0f,
                 0f, 0f, 0f, 1f);
             return Normalize(FromNumerics(NQuaternion.CreateFromRotationMatrix(m)));
-        }
-
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            return LookRotation(forward, Vector3.up);
         }
 
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
@@ -182,23 +158,6 @@ namespace UnityEngine
             return Normalize(FromNumerics(NQuaternion.Slerp(a.ToNumerics(), b.ToNumerics(), t)));
         }
 
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            return FromNumerics(NQuaternion.Lerp(a.ToNumerics(), b.ToNumerics(), t));
-        }
-
-        /// <summary>The angle in degrees between two rotations.</summary>
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return dot > 1f - kEpsilon ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-        }
-
         public static Quaternion operator *(Quaternion lhs, Quaternion rhs)
         {
             return FromNumerics(lhs.ToNumerics() * rhs.ToNumerics());
@@ -207,16 +166,6 @@ namespace UnityEngine
         public static Vector3 operator *(Quaternion rotation, Vector3 point)
         {
             return Vector3.FromNumerics(System.Numerics.Vector3.Transform(point.ToNumerics(), rotation.ToNumerics()));
-        }
-
-        public static bool operator ==(Quaternion lhs, Quaternion rhs)
-        {
-            return Dot(lhs, rhs) > 1f - kEpsilon;
-        }
-
-        public static bool operator !=(Quaternion lhs, Quaternion rhs)
-        {
-            return !(lhs == rhs);
         }
 
         public bool Equals(Quaternion other)

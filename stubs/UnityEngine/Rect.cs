@@ -25,7 +25,7 @@ namespace UnityEngine
 
         public float x { get { return m_X; } set { m_X = value; } }
         public float y { get { return m_Y; } set { m_Y = value; } }
-        public float width { get { return m_Width; } set { m_Width = value; } }
+        public float width { get { return m_Width; } }
         public float height { get { return m_Height; } set { m_Height = value; } }
 
         /// <summary>Moving an edge keeps the opposite edge where it is, as in Unity.</summary>
@@ -38,7 +38,6 @@ namespace UnityEngine
         public float xMax
         {
             get { return m_X + m_Width; }
-            set { m_Width = value - m_X; }
         }
 
         public float yMin
@@ -50,7 +49,6 @@ namespace UnityEngine
         public float yMax
         {
             get { return m_Y + m_Height; }
-            set { m_Height = value - m_Y; }
         }
 
         public bool Contains(Vector2 point)

@@ -23,15 +23,5 @@ namespace UnityEngine
         {
             return (T)CreateInstance(typeof(T));
         }
-
-        internal override void OnDestroyObject()
-        {
-            if (!destroyed)
-            {
-                GameObject.SendMessageTo(this, "OnDisable");
-                GameObject.SendMessageTo(this, "OnDestroy");
-            }
-            base.OnDestroyObject();
-        }
     }
 }

@@ -53,13 +53,6 @@ namespace UnityEngine
         public Vector3 eulerAngles
         {
             get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
-        }
-
-        public Vector3 localEulerAngles
-        {
-            get { return m_LocalRotation.eulerAngles; }
-            set { localRotation = Quaternion.Euler(value); }
         }
 
         /// <summary>The world scale as a vector; like Unity's, it is exact only while no parent is rotated against a non-uniform scale.</summary>
@@ -71,40 +64,26 @@ namespace UnityEngine
         public Vector3 right
         {
             get { return rotation * Vector3.right; }
-            set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
         }
 
         public Vector3 up
         {
             get { return rotation * Vector3.up; }
-            set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
         }
 
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
-            set { rotation = Quaternion.LookRotation(value); }
         }
 
         public Transform parent
         {
             get { return m_Parent; }
-            set { SetParent(value, true); }
         }
 
         public Transform root
         {
             get { return m_Parent == null ? this : m_Parent.root; }
-        }
-
-        public int childCount
-        {
-            get { return m_Children.Count; }
-        }
-
-        public Transform GetChild(int index)
-        {
-            return m_Children[index];
         }
 
         public IEnumerator GetEnumerator()
@@ -124,11 +103,6 @@ namespace UnityEngine
             return false;
         }
 
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
-        }
-
         /// <summary>With worldPositionStays the world position, rotation and scale are kept; otherwise the local ones are.</summary>
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -144,7 +118,10 @@ namespace UnityEngine
             Vector3 worldPosition = position;
             Quaternion worldRotation = rotation;
             Vector3 worldScale = lossyScale;
-            DetachFromParent();
+            if (m_Parent != null)
+            {
+                m_Parent.m_Children.Remove(this);
+            }
             m_Parent = parent;
             if (parent != null)
             {
@@ -156,15 +133,6 @@ namespace UnityEngine
                 rotation = worldRotation;
                 Vector3 parentScale = parent == null ? Vector3.one : parent.lossyScale;
                 m_LocalScale = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
-            }
-        }
-
-        internal void DetachFromParent()
-        {
-            if (m_Parent != null)
-            {
-                m_Parent.m_Children.Remove(this);
-                m_Parent = null;
             }
         }
 
@@ -180,42 +148,6 @@ namespace UnityEngine
             Vector3 p = m_Parent == null ? position : m_Parent.InverseTransformPoint(position);
             p = Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition);
             return new Vector3(Divide(p.x, m_LocalScale.x), Divide(p.y, m_LocalScale.y), Divide(p.z, m_LocalScale.z));
-        }
-
-        /// <summary>Rotates a direction to world space; scale does not apply.</summary>
-        public Vector3 TransformDirection(Vector3 direction)
-        {
-            return rotation * direction;
-        }
-
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
-        }
-
-        public void LookAt(Transform target, Vector3 worldUp)
-        {
-            LookAt(target.position, worldUp);
-        }
-
-        public void LookAt(Vector3 worldPosition)
-        {
-            LookAt(worldPosition, Vector3.up);
-        }
-
-        /// <summary>Points forward at the target with up as close to worldUp as it can; nothing happens when the target is here.</summary>
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 direction = worldPosition - position;
-            if (direction.sqrMagnitude > 0f)
-            {
-                rotation = Quaternion.LookRotation(direction, worldUp);
-            }
         }
 
         private static float Divide(float value, float scale)

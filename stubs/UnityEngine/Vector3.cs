@@ -4,7 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine
 {
-    /// <summary>Unity's vector: left-handed axes (x right, y up, z forward); == is true within 1e-5.</summary>
+    /// <summary>Unity's vector: left-handed axes (x right, y up, z forward).</summary>
     [Serializable]
     public struct Vector3 : IEquatable<Vector3>
     {
@@ -21,21 +21,11 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public Vector3(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0f;
-        }
-
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
 
         internal System.Numerics.Vector3 ToNumerics()
         {
@@ -50,23 +40,6 @@ namespace UnityEngine
         public float magnitude { get { return ToNumerics().Length(); } }
         public float sqrMagnitude { get { return ToNumerics().LengthSquared(); } }
         public Vector3 normalized { get { return Normalize(this); } }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
-        public void Set(float newX, float newY, float newZ)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-        }
-
-        public void Scale(Vector3 scale)
-        {
-            this = Scale(this, scale);
-        }
 
         /// <summary>A zero vector for lengths under 1e-5, as Unity does.</summary>
         public static Vector3 Normalize(Vector3 value)
@@ -90,70 +63,15 @@ namespace UnityEngine
             return FromNumerics(System.Numerics.Vector3.Cross(lhs.ToNumerics(), rhs.ToNumerics()));
         }
 
-        public static float Distance(Vector3 a, Vector3 b)
-        {
-            return System.Numerics.Vector3.Distance(a.ToNumerics(), b.ToNumerics());
-        }
-
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
-        {
-            return LerpUnclamped(a, b, Mathf.Clamp01(t));
-        }
-
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t)
         {
             return new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
         }
 
-        public static Vector3 Min(Vector3 lhs, Vector3 rhs)
-        {
-            return FromNumerics(System.Numerics.Vector3.Min(lhs.ToNumerics(), rhs.ToNumerics()));
-        }
-
-        public static Vector3 Max(Vector3 lhs, Vector3 rhs)
-        {
-            return FromNumerics(System.Numerics.Vector3.Max(lhs.ToNumerics(), rhs.ToNumerics()));
-        }
-
-        /// <summary>The unsigned angle in degrees between the two vectors, 0 when either is (nearly) zero.</summary>
-        public static float Angle(Vector3 from, Vector3 to)
-        {
-            float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (denominator < 1e-15f)
-            {
-                return 0f;
-            }
-            float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
-            return (float)Math.Acos(dot) * Mathf.Rad2Deg;
-        }
-
-        public static Vector3 Project(Vector3 vector, Vector3 onNormal)
-        {
-            float sqrMag = Dot(onNormal, onNormal);
-            return sqrMag < Mathf.Epsilon ? zero : onNormal * (Dot(vector, onNormal) / sqrMag);
-        }
-
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            return vector - Project(vector, planeNormal);
-        }
-
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-        public static Vector3 operator -(Vector3 a) { return new Vector3(-a.x, -a.y, -a.z); }
         public static Vector3 operator *(Vector3 a, float d) { return new Vector3(a.x * d, a.y * d, a.z * d); }
-        public static Vector3 operator *(float d, Vector3 a) { return new Vector3(a.x * d, a.y * d, a.z * d); }
         public static Vector3 operator /(Vector3 a, float d) { return new Vector3(a.x / d, a.y / d, a.z / d); }
-
-        public static bool operator ==(Vector3 lhs, Vector3 rhs)
-        {
-            return (lhs - rhs).sqrMagnitude < kEpsilon * kEpsilon;
-        }
-
-        public static bool operator !=(Vector3 lhs, Vector3 rhs)
-        {
-            return !(lhs == rhs);
-        }
 
         public bool Equals(Vector3 other)
         {

@@ -3,12 +3,9 @@ namespace UnityEngine
 {
     public sealed class WaitForSeconds
     {
+        /// <summary>This host runs no coroutines, so nothing reads how long the wait is.</summary>
         public WaitForSeconds(float seconds)
         {
-            this.seconds = seconds;
         }
-
-        /// <summary>How long the coroutine waits; read by whoever runs the coroutine (Unity keeps it internal).</summary>
-        public float seconds { get; }
     }
 }
