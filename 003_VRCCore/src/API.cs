@@ -45,14 +45,14 @@ namespace VRC.Core
         /// </summary>
         public static FavoriteLists Favorites { get; } = new FavoriteLists();
 
-        static readonly HttpClient cookieClient = new HttpClient(Verified(new HttpClientHandler { CookieContainer = new CookieContainer() }));
+        private static readonly HttpClient cookieClient = new HttpClient(Verified(new HttpClientHandler { CookieContainer = new CookieContainer() }));
 
-        static readonly HttpClient plainClient = new HttpClient(Verified(new HttpClientHandler { UseCookies = false }));
+        private static readonly HttpClient plainClient = new HttpClient(Verified(new HttpClientHandler { UseCookies = false }));
 
         /// <summary>
         /// Creates the certificate verifier once and has it judge the server's chain on every HTTPS connection.
         /// </summary>
-        static HttpClientHandler Verified(HttpClientHandler handler)
+        private static HttpClientHandler Verified(HttpClientHandler handler)
         {
             if (ApiCertificateVerifier.Instance == null) ApiCertificateVerifier.Initialize();
             handler.ServerCertificateCustomValidationCallback = (request, certificate, chain, errors) => ApiCertificateVerifier.Instance.IsValid(request.RequestUri,
@@ -170,7 +170,7 @@ namespace VRC.Core
             return models;
         }
 
-        static void Send(HTTPMethods method, string endpoint, ApiContainer container, Dictionary<string, Token> parameters, HTTPMultiPartForm form,
+        private static void Send(HTTPMethods method, string endpoint, ApiContainer container, Dictionary<string, Token> parameters, HTTPMultiPartForm form,
             bool useCookies, bool disableCache, float cacheLifetime)
         {
             bool inQuery = method == HTTPMethods.Get || method == HTTPMethods.Delete;
@@ -207,7 +207,7 @@ namespace VRC.Core
             });
         }
 
-        static string Url(string endpoint, Dictionary<string, Token> query)
+        private static string Url(string endpoint, Dictionary<string, Token> query)
         {
             string url = BaseUrl.TrimEnd('/') + "/" + endpoint.TrimStart('/');
             var pairs = new List<string>();
@@ -223,11 +223,11 @@ namespace VRC.Core
         /// <summary>
         /// A successful GET reply as ApiCache keeps it.
         /// </summary>
-        sealed class CachedReply : ApiCacheObject
+        private sealed class CachedReply : ApiCacheObject
         {
             public readonly int Code;
             public readonly byte[] Body;
-            readonly float lifetime;
+            private readonly float lifetime;
 
             public CachedReply(int code, byte[] body, float lifetime)
             {

@@ -35,6 +35,6 @@ namespace VRC.Core
             if (CategoryIsEnabled(category)) Debug.LogError(WithCategory(category, string.Format(format, args)));
         }
 
-        static string WithCategory(string category, string message) => category == null ? message : $"[{category}] {message}";
+        private static string WithCategory(string category, string message) => category == null ? message : $"[{category}] {message}";
     }
 }

@@ -9,7 +9,7 @@ namespace VRC.Core
     /// </summary>
     public class PriorityQueue<T> where T : IComparable<T>
     {
-        readonly List<T> heap = new List<T>();
+        private readonly List<T> heap = new List<T>();
 
         public void Push(T item)
         {
@@ -44,7 +44,7 @@ namespace VRC.Core
 
         public void Clear() => heap.Clear();
 
-        void RemoveAt(int index)
+        private void RemoveAt(int index)
         {
             int last = heap.Count - 1;
             heap[index] = heap[last];
@@ -54,7 +54,7 @@ namespace VRC.Core
             SiftDown(index);
         }
 
-        void SiftUp(int index)
+        private void SiftUp(int index)
         {
             while (index > 0)
             {
@@ -65,7 +65,7 @@ namespace VRC.Core
             }
         }
 
-        void SiftDown(int index)
+        private void SiftDown(int index)
         {
             while (true)
             {
@@ -79,6 +79,6 @@ namespace VRC.Core
             }
         }
 
-        void Swap(int a, int b) => (heap[a], heap[b]) = (heap[b], heap[a]);
+        private void Swap(int a, int b) => (heap[a], heap[b]) = (heap[b], heap[a]);
     }
 }
