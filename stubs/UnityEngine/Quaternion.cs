@@ -1,6 +1,5 @@
 // Part of the Unity engine stand-in (stubs/UnityEngine): a rotation, with System.Numerics underneath.
 using System;
-using System.Globalization;
 using NQuaternion = System.Numerics.Quaternion;
 
 namespace UnityEngine
@@ -10,7 +9,7 @@ namespace UnityEngine
     /// by b first, then by a.
     /// </summary>
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>
+    public struct Quaternion
     {
         public float x;
         public float y;
@@ -166,32 +165,6 @@ namespace UnityEngine
         public static Vector3 operator *(Quaternion rotation, Vector3 point)
         {
             return Vector3.FromNumerics(System.Numerics.Vector3.Transform(point.ToNumerics(), rotation.ToNumerics()));
-        }
-
-        public bool Equals(Quaternion other)
-        {
-            return x == other.x && y == other.y && z == other.z && w == other.w;
-        }
-
-        public override bool Equals(object other)
-        {
-            return other is Quaternion q && Equals(q);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(x, y, z, w);
-        }
-
-        public override string ToString()
-        {
-            return ToString("F5");
-        }
-
-        public string ToString(string format)
-        {
-            CultureInfo c = CultureInfo.InvariantCulture;
-            return "(" + x.ToString(format, c) + ", " + y.ToString(format, c) + ", " + z.ToString(format, c) + ", " + w.ToString(format, c) + ")";
         }
     }
 }

@@ -55,10 +55,5 @@ namespace UnityEngine
         {
             return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
         }
-
-        public override string ToString()
-        {
-            return FormattableString.Invariant($"(x:{m_X:F2}, y:{m_Y:F2}, width:{m_Width:F2}, height:{m_Height:F2})");
-        }
     }
 }
