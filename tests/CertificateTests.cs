@@ -22,16 +22,21 @@ namespace Security.Tests
             return ECDsa.Create(new ECParameters { Curve = ECCurve.NamedCurves.nistP256, Q = new ECPoint { X = point[..32], Y = point[32..] } });
         }
 
-        /// <summary>A certificate for the host over the subject's public key, signed by a throwaway issuer.</summary>
-        static byte[] Certificate(string host, ECDsa subjectKey)
+        /// <summary>A certificate for the host over the subject's public key, signed by the issuer, else by a throwaway one.</summary>
+        static byte[] Certificate(string host, ECDsa subjectKey, X509Certificate2 issuer = null)
         {
-            using var issuerKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
             var request = new CertificateRequest("CN=" + host, subjectKey, HashAlgorithmName.SHA256);
             var names = new SubjectAlternativeNameBuilder();
             names.AddDnsName(host);
             request.CertificateExtensions.Add(names.Build());
-            using var cert = request.Create(new X500DistinguishedName("CN=Test Issuer"), X509SignatureGenerator.CreateForECDsa(issuerKey),
-                DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1), new byte[] { 7 });
+            DateTimeOffset from = DateTimeOffset.UtcNow.AddDays(-1), to = DateTimeOffset.UtcNow.AddDays(1);
+            if (issuer != null)
+            {
+                using var signed = request.Create(issuer, from, to, new byte[] { 7 });
+                return signed.RawData;
+            }
+            using var issuerKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+            using var cert = request.Create(new X500DistinguishedName("CN=Test Issuer"), X509SignatureGenerator.CreateForECDsa(issuerKey), from, to, new byte[] { 7 });
             return cert.RawData;
         }
 
@@ -66,12 +71,7 @@ namespace Security.Tests
             rootRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
             using var root = rootRequest.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(2));
             using var leafKey = ECDsa.Create(ECCurve.NamedCurves.nistP256);
-            var leafRequest = new CertificateRequest("CN=files.example", leafKey, HashAlgorithmName.SHA256);
-            var names = new SubjectAlternativeNameBuilder();
-            names.AddDnsName("files.example");
-            leafRequest.CertificateExtensions.Add(names.Build());
-            using var leaf = leafRequest.Create(root, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1), new byte[] { 9 });
-            var chain = new[] { X509CertificateStructure.GetInstance(leaf.RawData), X509CertificateStructure.GetInstance(root.RawData) };
+            var chain = new[] { X509CertificateStructure.GetInstance(Certificate("files.example", leafKey, root)), X509CertificateStructure.GetInstance(root.RawData) };
 
             // The leaf names no revocation list; the machine trusts the root for the length of the test.
             using var trusted = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
