@@ -173,10 +173,10 @@ namespace Security.Tests
 
             GUIHost.SetValue("World Up Type", VRCConstraintBase.WorldUpType.ObjectUp);
             Draw(editor);
-            Assert.Equal("World Up Type,World Up Vector,World Up Object,Constraint Settings", string.Join(",", Labels().Skip(8).Take(4)));
+            Assert.Equal("World Up Type,World Up Object,Constraint Settings", string.Join(",", Labels().Skip(8).Take(3)));
             GUIHost.SetValue("World Up Type", VRCConstraintBase.WorldUpType.ObjectRotationUp);
             Draw(editor);
-            Assert.Equal("World Up Type,World Up Object,Constraint Settings", string.Join(",", Labels().Skip(8).Take(3)));
+            Assert.Equal("World Up Type,World Up Vector,World Up Object,Constraint Settings", string.Join(",", Labels().Skip(8).Take(4)));
             GUIHost.SetValue("World Up Type", VRCConstraintBase.WorldUpType.VectorUp);
             Draw(editor);
             Assert.Equal("World Up Type,World Up Vector,Constraint Settings", string.Join(",", Labels().Skip(8).Take(3)));

@@ -47,14 +47,14 @@ namespace VRC.SDK3.Dynamics.Constraint
             if (!_propWorldUp.hasMultipleDifferentValues)
             {
                 VRCConstraintBase.WorldUpType currentValue = (VRCConstraintBase.WorldUpType)_propWorldUp.intValue;
-                // The up vector is only shown for the ObjectUp and VectorUp types.
-                if (currentValue == VRCConstraintBase.WorldUpType.ObjectUp || currentValue == VRCConstraintBase.WorldUpType.VectorUp)
+                // The up vector is only shown for the ObjectRotationUp and VectorUp types.
+                if (currentValue == VRCConstraintBase.WorldUpType.ObjectRotationUp || currentValue == VRCConstraintBase.WorldUpType.VectorUp)
                 {
                     EditorGUILayout.PropertyField(_propWorldUpVector, new GUIContent("World Up Vector"));
                 }
 
-                // The up object is only shown for ObjectUp and ObjectRotationUp; ObjectUp shows
-                // both fields.
+                // The up object is only shown for ObjectUp and ObjectRotationUp; ObjectRotationUp
+                // shows both fields.
                 if (currentValue == VRCConstraintBase.WorldUpType.ObjectUp || currentValue == VRCConstraintBase.WorldUpType.ObjectRotationUp)
                 {
                     EditorGUILayout.PropertyField(PropWorldUpTransform, new GUIContent("World Up Object"));
