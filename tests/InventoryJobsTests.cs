@@ -31,18 +31,21 @@ namespace Security.Tests
         [Fact]
         public async Task ItemsAreListedWithTheirFiltersAndFetchedWithTheMetadataOfTheirType()
         {
-            using var server = new StandInServer($$"""{"inventory": {"data": [{{Item}}], "totalCount": 12}, "inventory/inv_1": {{Item}} }""");
+            using var server = new StandInServer($$"""{"inventory": {"data": [{{Item}}], "totalCount": 12}, "inventory/inv_1": {{Item}}, "user/usr_2/inventory": {"data": [], "totalCount": 0} }""");
 
             var page = await Call<ApiInventoryItemContainer>(done => ApiInventoryItem.FetchList(done, _ => done(null), new[] { "sticker", "emoji" },
                 new[] { "consumable" }, null, new[] { "bundle" }, null, new string[0], 5, 10, null, ApiInventoryItem.SortHeading.Order,
                 ApiInventoryItem.SortOrder.Oldest, true));
             var item = await Call<ApiInventoryItem>(done => ApiInventoryItem.Fetch("inv_1", done, _ => done(null)));
+            var theirs = await Call<ApiInventoryItemContainer>(done => ApiInventoryItem.FetchList(done, _ => done(null), userId: "usr_2"));
 
             Assert.Equal((12, "inv_1"), (page.totalCount, Assert.Single(page.data).id));
+            Assert.Empty(theirs.data);
             var emoji = Assert.IsType<APIEmoji>(item.metadata);
             Assert.Equal(("file_1", "bats", 4), (emoji.fileId, emoji.animationStyle, emoji.frames));
             Assert.Equal((true, true, false), (item.Consumable, item.Equippable, item.Archiveable));
-            Assert.Equal(new[] { "inventory?n=5&offset=10&sort=order&order=oldest&types=sticker,emoji&flags=consumable&notTypes=bundle", "inventory/inv_1" },
+            Assert.Equal(new[] { "inventory?n=5&offset=10&sort=order&order=oldest&types=sticker,emoji&flags=consumable&notTypes=bundle", "inventory/inv_1",
+                "user/usr_2/inventory?n=10&offset=0&order=newest" },
                 server.Requests.Select(r => r.Path + Uri.UnescapeDataString(r.Query)));
         }
 
@@ -67,6 +70,9 @@ namespace Security.Tests
             Assert.Equal("{\"colour\":\"red\"}", Decode(server.Requests[2].Body).Object["userAttributes"].String);
             Assert.Equal("file_2", Assert.IsType<APISticker>(consumed.metadata).fileId);
             Assert.Equal("consumed", consumedToo);
+            Assert.Empty(new ApiInventoryItem().GetAttributes());
+            Assert.Equal(new Dictionary<string, object> { ["size"] = null },
+                new ApiInventoryItem { defaultAttributes = new() { ["size"] = null } }.GetAttributes());
             Assert.Equal(new[]
             {
                 """PUT inventory/inv_1 {"isArchived":true}""", """PUT inventory/inv_1 {"isSeen":true}""",

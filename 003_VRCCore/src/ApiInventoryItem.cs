@@ -255,9 +255,9 @@ namespace VRC.Core
                 }
             };
 
-            // Sent as a GET to the bare endpoint; disableCache is passed straight through to the
-            // request.
-            API.SendRequest(ENDPOINT, BestHTTP.HTTPMethods.Get, Container, pData, true, disableCache);
+            // Sent as a GET to the bare endpoint, or to the user-scoped path when a user id is given;
+            // disableCache is passed straight through to the request.
+            API.SendRequest(string.IsNullOrEmpty(userId) ? ENDPOINT : $"user/{userId}/inventory", BestHTTP.HTTPMethods.Get, Container, pData, true, disableCache);
         }
 
         public static void Fetch(string id, System.Action<ApiInventoryItem> onSuccess = null, System.Action<string> onError = null)
@@ -518,10 +518,10 @@ namespace VRC.Core
 
             Dictionary<string, object> newUserAttributes = new Dictionary<string, object>();
 
-            // Fills from defaultAttributes and caches the result in userAttributes, so later calls
-            // return this same instance.
-            foreach (KeyValuePair<string, ItemAttribute> userAttribute in defaultAttributes) {
-                newUserAttributes[userAttribute.Key] = userAttribute.Value.defaultValue;
+            // Fills from defaultAttributes (a null entry gives a null value) and caches the result in
+            // userAttributes, so later calls return this same instance.
+            foreach (KeyValuePair<string, ItemAttribute> userAttribute in defaultAttributes ?? new Dictionary<string, ItemAttribute>()) {
+                newUserAttributes[userAttribute.Key] = userAttribute.Value?.defaultValue;
             }
 
             userAttributes = newUserAttributes;
@@ -539,7 +539,7 @@ namespace VRC.Core
 
             // A null attribute entry gives a null default here; this always builds a fresh
             // dictionary, and nothing is cached.
-            foreach (KeyValuePair<string, ItemAttribute> defaultAttribute in defaultAttributes) {
+            foreach (KeyValuePair<string, ItemAttribute> defaultAttribute in defaultAttributes ?? new Dictionary<string, ItemAttribute>()) {
                 newDefaultAttributes[defaultAttribute.Key] = defaultAttribute.Value?.defaultValue;
             }
 
