@@ -80,8 +80,9 @@ namespace Security.Tests
             var palette = new APIUIColorPalette { name = "Dusk", highlights = "#112233", text = "#ffffff" };
             IEnumerable<APIUIColorPalette> fetched = null;
             bool setCurrent = false;
+            APIUIColorPalette saved = null;
 
-            APIUIColorPalette.Save(palette);
+            APIUIColorPalette.Save(palette, p => saved = p);
             var id = palette.id;
             APIUIColorPalette.Save(palette);
             APIUIColorPalette.Fetch(list => fetched = list);
@@ -91,6 +92,7 @@ namespace Security.Tests
 
             Assert.StartsWith("pal_", id);
             Assert.Equal(id, palette.id);
+            Assert.Same(palette, saved);
             Assert.Same(palette, Assert.Single(fetched, p => p.id == id));
             Assert.True(setCurrent);
             Assert.Equal((id, "Dusk", "#112233", "#ffffff"), (copy.id, copy.name, copy.highlights, copy.text));

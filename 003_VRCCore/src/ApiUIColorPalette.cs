@@ -79,6 +79,7 @@ namespace VRC.Core
                 target.id = $"pal_{_fakeApi.Count:00000}";
             }
             _fakeApi[target.id] = target;
+            onSuccess?.Invoke(target);
         }
 
         public static void GetCurrent(Action<APIUIColorPalette> onSuccess = null, Action<string> onError = null)
