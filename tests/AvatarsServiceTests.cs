@@ -66,7 +66,7 @@ namespace Security.Tests
             Assert.Equal(("avtr_4", 0), (Assert.Single(licensed.Avatars).id, licensed.Total));
             Assert.Equal(new[]
             {
-                "avatars/favorites?releaseStatus=all&n=10&offset=0&sort=listingdate&order=descending&tag=",
+                "avatars/favorites?releaseStatus=all&n=10&offset=0&sort=listingDate&order=descending&tag=",
                 "avatars/licensed?n=3&offset=6"
             }, server.Requests.Select(r => r.Path + r.Query));
         }

@@ -192,9 +192,10 @@ namespace VRC.Core.Services
             if (search != null)
                 dictionary.Add("search", search);
 
-            // Every heading, ListingDate included, is sent as its plain lower-cased name.
+            // Every heading is sent as its lower-cased name, except ListingDate, which is sent as
+            // the camel-case "listingDate".
             if (heading != 0)
-                dictionary.Add("sort", heading.ToString().ToLower());
+                dictionary.Add("sort", heading == ApiContentModel<ApiAvatar>.SortHeading.ListingDate ? "listingDate" : heading.ToString().ToLower());
 
             if (order == ApiContentModel<ApiAvatar>.SortOrder.Ascending)
                 dictionary.Add("order", "ascending");
