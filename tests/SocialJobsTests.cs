@@ -32,7 +32,7 @@ namespace Security.Tests
         public async Task FavoriteListFetchesEveryPageThenAddsAMemberAndDeletesOne()
         {
             using var server = new StandInServer($$"""
-                {"favorites": {{Favorites(301)}}, "favorites/fvrt_7": {},
+                {"favorites": {{Favorites(301)}}, "favorites/fvrt_7": {}, "favorites/fvrt_loose": {},
                  "POST favorites": {"id": "fvrt_new", "type": "avatar", "favoriteId": "avtr_new", "tags": ["avatars1"]} }
                 """);
             var list = AvatarList();
@@ -43,10 +43,11 @@ namespace Security.Tests
             int afterFetch = list.Favorites.Count;
             var added = await StandInServer.Call<string>(done => list.Add("avtr_new", () => done(null), done));
             var deleted = await StandInServer.Call<ApiContainer>(done => list.GetFavoriteByFavoriteId("fvrt_7").Delete(done, done));
+            var looseDeleted = await StandInServer.Call<ApiContainer>(done => new FavoriteModel { id = "fvrt_loose" }.Delete(done, done));
             API.Favorites.Lists.Clear();
 
             Assert.Null(fetched ?? added);
-            Assert.True(deleted.PassedValidation, deleted.Error);
+            Assert.True(deleted.PassedValidation && looseDeleted.PassedValidation, deleted.Error);
             Assert.Equal(301, afterFetch);
             Assert.True(list.ContainsFavorite("avtr_new") && list.ContainsFavorite("avtr_300"));
             Assert.False(list.ContainsFavoriteByFavoriteId("fvrt_7"));
@@ -56,7 +57,7 @@ namespace Security.Tests
                 "GET favorites?tag=avatars1&ownerId=usr_1&type=avatar&n=300",
                 "GET favorites?tag=avatars1&ownerId=usr_1&type=avatar&n=300&offset=300",
                 """POST favorites {"type":"avatar","favoriteId":"avtr_new","tags":["avatars1"]}""",
-                "DELETE favorites/fvrt_7"
+                "DELETE favorites/fvrt_7", "DELETE favorites/fvrt_loose"
             }, server.Requests.Select(r => $"{r.Method} {r.Path}{r.Query} {r.Body}".TrimEnd()));
         }
 

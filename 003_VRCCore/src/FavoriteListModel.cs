@@ -104,7 +104,7 @@ namespace VRC.Core
             {
                 _favorites.Clear();
                 onSuccess?.Invoke(c);
-            }, onFailure);
+            }, onFailure, requestParams);
         }
         public bool ContainsFavorite(string contentId)
         {

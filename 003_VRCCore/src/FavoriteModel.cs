@@ -65,10 +65,9 @@ namespace VRC.Core
 
             base.Delete(c =>
             {
-                // Throws if no list was found, because list is null in that case.
-                list.RemoveFavorite(this);
+                list?.RemoveFavorite(this);
                 onSuccess?.Invoke(c);
-            }, onFailure);
+            }, onFailure, requestParams);
         }
     }
 }
