@@ -42,7 +42,7 @@ namespace Security.Tests
             Assert.Equal(("file_2", "file_2"), (image.Model.id, icon.Model.id));
             Assert.Equal(new[]
             {
-                "GET files?n=5&offset=0&sort=order&order=ascending&tag=gallery&galleryId=gal_1", "GET files?n=10&offset=0&order=descending&tag=icon",
+                "GET files?n=5&offset=0&sort=order&order=ascending&tag=gallery&userId=usr_1&galleryId=gal_1", "GET files?n=10&offset=0&order=descending&tag=icon",
                 """POST file/image {"file":{"name":"image","type":"image/png","length":4},"tag":"gallery"}""",
                 """POST file/image {"file":{"name":"camera_user_icon","type":"image/png","length":4},"tag":"icon"}"""
             }, server.Requests.Select(Line));

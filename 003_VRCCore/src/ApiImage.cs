@@ -61,6 +61,9 @@ namespace VRC.Core
                 queryParams.Add("order", "descending");
             }
             queryParams.Add("tag", tag);
+            if (!String.IsNullOrEmpty(userId)) {
+                queryParams.Add("userId", userId);
+            }
             // Null or empty gallery id leaves the filter out instead of sending an empty value.
             if (!String.IsNullOrEmpty(galleryId)) {
                 queryParams.Add("galleryId", galleryId);

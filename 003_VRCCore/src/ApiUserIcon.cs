@@ -67,6 +67,10 @@ namespace VRC.Core
             // The "tag" filter must match the tag that UploadIcon sends, or uploaded icons will
             // not appear in the list.
             requestParameters.Add("tag", "icon");
+            if (!String.IsNullOrEmpty(userId))
+            {
+                requestParameters.Add("userId", userId);
+            }
 
             var container = new ApiModelListContainer<ApiUserIcon>
             {
