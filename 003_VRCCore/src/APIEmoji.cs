@@ -104,7 +104,7 @@ namespace VRC.Core
                     maskTag = jsonObject.ContainsKey("maskTag") ? jsonObject["maskTag"]?.ToString() ?? "square" : "square",
                     frames = jsonObject.ContainsKey("frames") ? Convert.ToInt32(jsonObject["frames"] ?? 1) : 1,
                     framesOverTime = jsonObject.ContainsKey("framesOverTime") ? Convert.ToInt32(jsonObject["framesOverTime"] ?? 1) : 1,
-                    loopStyle = jsonObject.ContainsKey("loopStyle") ? jsonObject["loopStyle"]?.ToString() ?? "aura" : "aura"
+                    loopStyle = jsonObject.ContainsKey("loopStyle") ? jsonObject["loopStyle"]?.ToString() ?? LOOP_STYLE_LINEAR : LOOP_STYLE_LINEAR
                 };
 
                 return apiEmoji;
