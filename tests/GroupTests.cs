@@ -9,11 +9,11 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Groups (jobs.md §1) against the stand-in server: fetch, search, membership, roles, posts,
+    /// Groups against the stand-in server: fetch, search, membership, roles, posts,
     /// gallery, store, group instances and the capacity from the remote config.
     /// </summary>
     [Collection(StandInServer.Collection)]
-    public class GroupJobsTests
+    public class GroupTests
     {
         static string Group(string id, string more = "") => $$"""
             {"id": "{{id}}", "ownerId": "usr_1", "name": "Makers", "shortCode": "MAKE", "discriminator": "0001", "description": "d",
@@ -208,10 +208,10 @@ namespace Security.Tests
         {
             string plus = "wrld_1:100~group(grp_1)~groupAccessType(plus)~region(eu)";
             using var server = new StandInServer($$"""
-                {"users/usr_1/instances/groups/grp_1": {"fetchedAt": "2024-06-01T00:00:00Z", "instances": [{{InstanceJobsTests.Instance(plus)}}]},
-                 "users/usr_1/instances/groups": {"fetchedAt": "2024-06-01T00:00:00Z", "instances": [{{InstanceJobsTests.Instance(plus)}},
-                   {{InstanceJobsTests.Instance("wrld_2:200~group(grp_1)~groupAccessType(public)")}},
-                   {{InstanceJobsTests.Instance("wrld_3:300~group(grp_2)~groupAccessType(members)")}}]} }
+                {"users/usr_1/instances/groups/grp_1": {"fetchedAt": "2024-06-01T00:00:00Z", "instances": [{{InstanceTests.Instance(plus)}}]},
+                 "users/usr_1/instances/groups": {"fetchedAt": "2024-06-01T00:00:00Z", "instances": [{{InstanceTests.Instance(plus)}},
+                   {{InstanceTests.Instance("wrld_2:200~group(grp_1)~groupAccessType(public)")}},
+                   {{InstanceTests.Instance("wrld_3:300~group(grp_2)~groupAccessType(members)")}}]} }
                 """);
 
             var active = await StandInServer.Call<APIGroupLocations>(done => new APIGroup { id = "grp_1" }.GetActiveGroupInstances("usr_1", done, _ => done(null)));

@@ -10,11 +10,11 @@ using static BestHTTP.JSON.Json;
 namespace Security.Tests
 {
     /// <summary>
-    /// World instances and the queue (jobs.md §2): create-or-fetch, short names, close, rename,
+    /// World instances and the queue: create-or-fetch, short names, close, rename,
     /// best public instance, queue, and the location tags read and written back.
     /// </summary>
     [Collection(StandInServer.Collection)]
-    public class InstanceJobsTests
+    public class InstanceTests
     {
         internal static string Instance(string location, string more = "") => $$"""
             {"name": "n", "id": "{{location}}", "worldId": "{{location.Split(':')[0]}}", "instanceId": "{{location.Split(':')[1]}}",
@@ -22,7 +22,7 @@ namespace Security.Tests
              "active": true{{more}}}
             """;
 
-        public InstanceJobsTests()
+        public InstanceTests()
         {
             APIUser.CurrentUser = new APIUser { id = "usr_1" };
         }

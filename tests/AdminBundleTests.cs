@@ -13,7 +13,7 @@ namespace Security.Tests
     /// Admin asset bundles against the stand-in server, and the UI colour palettes' in-memory store.
     /// </summary>
     [Collection(StandInServer.Collection)]
-    public class AdminBundleJobsTests
+    public class AdminBundleTests
     {
         const string Bundle = """
             {"id": "aab_1", "name": "Hats", "description": "Some hats", "imageUrl": "https://img.example/1.png", "tags": ["a", "b"],

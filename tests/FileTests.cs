@@ -13,7 +13,7 @@ namespace Security.Tests
     /// prints, and the file API URLs they build and parse.
     /// </summary>
     [Collection(StandInServer.Collection)]
-    public class FileJobsTests
+    public class FileTests
     {
         static readonly byte[] Png = { 137, 80, 78, 71 };
 

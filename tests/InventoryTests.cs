@@ -10,11 +10,11 @@ using static BestHTTP.JSON.Json;
 namespace Security.Tests
 {
     /// <summary>
-    /// Inventory jobs against the stand-in server: items, templates, equipping, share tokens and
+    /// Inventory against the stand-in server: items, templates, equipping, share tokens and
     /// bundle drops.
     /// </summary>
     [Collection(StandInServer.Collection)]
-    public class InventoryJobsTests
+    public class InventoryTests
     {
         const string Item = """
             {"id": "inv_1", "name": "Hat", "itemType": "emoji", "holderId": "usr_1", "flags": ["consumable", "equippable"],

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Security.Tests
 {
-    public class FirstTest
+    public class EventSourceTests
     {
         [Fact]
         public void EachCalendarSourceHasItsOwnEndpointAndAnUnknownOneThrows()

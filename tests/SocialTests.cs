@@ -10,12 +10,12 @@ namespace Security.Tests
 {
     /// <summary>
     /// Favorites, messages, moderation and reports, account and user, info push and captcha
-    /// (jobs.md §8-§10, §12-§14) against the stand-in server.
+    /// against the stand-in server.
     /// </summary>
     [Collection(StandInServer.Collection)]
-    public class SocialJobsTests
+    public class SocialTests
     {
-        public SocialJobsTests()
+        public SocialTests()
         {
             APIUser.CurrentUser = new APIUser { id = "usr_1" };
         }

@@ -12,12 +12,12 @@ using static BestHTTP.JSON.Json;
 namespace Security.Tests
 {
     /// <summary>
-    /// Economy jobs against the stand-in server: listings, purchases, subscriptions, transactions,
+    /// Economy against the stand-in server: listings, purchases, subscriptions, transactions,
     /// licences, stores and their shelves, gifting and purchase status. Every purchase and licence
     /// here exists only because the test's seed holds it.
     /// </summary>
     [Collection(StandInServer.Collection)]
-    public class EconomyJobsTests : IDisposable
+    public class EconomyTests : IDisposable
     {
         const string Listing = """
             {"id": "lst_1", "displayName": "Hat", "priceTokens": 300, "durationType": null, "listingType": "unknown",
