@@ -220,7 +220,7 @@ namespace VRC.SDK3.Dynamics.Constraint
         public override float GetPropertyHeight(SerializedProperty property, GUIContent label)
         {
             return Styles.DefaultFoldoutHeaderHeight + (property.isExpanded
-                ? 3f + GetListControl(property).GetHeight()
+                ? Styles.HeaderPadding + GetListControl(property).GetHeight()
                 : 0f);
         }
 
@@ -275,7 +275,7 @@ namespace VRC.SDK3.Dynamics.Constraint
 
             if (property.isExpanded)
             {
-                listControl.DoList(new Rect(position) { yMin = headerRect.yMax + 3f });
+                listControl.DoList(new Rect(position) { yMin = headerRect.yMax + Styles.HeaderPadding });
             }
 
             if (lengthChanged)
