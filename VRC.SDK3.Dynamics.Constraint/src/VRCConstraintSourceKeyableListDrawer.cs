@@ -54,9 +54,9 @@ namespace VRC.SDK3.Dynamics.Constraint
         /// </summary>
         private static void ModifyKeyableList(SerializedProperty property, Func<VRCConstraintSourceKeyableList, VRCConstraintSourceKeyableList> modifyAction)
         {
-            foreach (UnityEngine.Object serializedObject in property.serializedObject.targetObjects)
+            foreach (UnityEngine.Object targetObject in property.serializedObject.targetObjects)
             {
-                using (SerializedObject serializedObjectInner = new SerializedObject(serializedObject))
+                using (SerializedObject serializedObjectInner = new SerializedObject(targetObject))
                 {
                     SerializedProperty baseProperty = serializedObjectInner.FindProperty(property.propertyPath);
 
