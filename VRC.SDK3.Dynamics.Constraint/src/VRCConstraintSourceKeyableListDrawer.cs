@@ -198,7 +198,7 @@ namespace VRC.SDK3.Dynamics.Constraint
                     });
                 };
 
-                listControl = _guiStateDictionary[property.propertyPath] = listControl;
+                _guiStateDictionary[property.propertyPath] = listControl;
             }
 
             IList indices = listControl.list;
