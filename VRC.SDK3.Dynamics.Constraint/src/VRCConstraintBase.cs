@@ -308,8 +308,8 @@ namespace VRC.Dynamics
                     any = true;
                 }
                 // q and -q are the same rotation; the one nearer the first source is summed.
-                float k = Quaternion.Dot(first, q) < 0f ? -source.Weight : source.Weight;
-                sum = new Quaternion(sum.x + q.x * k, sum.y + q.y * k, sum.z + q.z * k, sum.w + q.w * k);
+                float signedWeight = Quaternion.Dot(first, q) < 0f ? -source.Weight : source.Weight;
+                sum = new Quaternion(sum.x + q.x * signedWeight, sum.y + q.y * signedWeight, sum.z + q.z * signedWeight, sum.w + q.w * signedWeight);
                 total += source.Weight;
             }
             float length = Mathf.Sqrt(sum.x * sum.x + sum.y * sum.y + sum.z * sum.z + sum.w * sum.w);
