@@ -37,12 +37,12 @@ public class VRCProjectSettingsEditor : UnityEditor.Editor
         // The collision array is rewritten only on this button press, not on every repaint.
         if (GUILayout.Button("Update Collision Array"))
         {
-            UpdatePrefabInfo();
+            UpdateLayerCollisionArray();
             serializedSettings.ApplyModifiedProperties();
         }
     }
 
-    private void UpdatePrefabInfo()
+    private void UpdateLayerCollisionArray()
     {
         bool[] layerCollisionArray = UpdateLayers.GetLayerCollisionArray();
         // Resize to match the source first; the loop then writes every index, so added elements
