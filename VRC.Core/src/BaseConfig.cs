@@ -78,10 +78,10 @@ public abstract class BaseConfig : IReadOnlyConfig
         var value = defaultVal;
         if (IsInitializedInternal() && HasKey(key))
         {
-            var obj = GetValue(key);
+            var configValue = GetValue(key);
             // Numbers are expected as double and only whole values pass. For example, 3.0 gives 3,
             // while 3.5 logs an error and keeps the default.
-            if (!(obj is double d) || (int) d != d)
+            if (!(configValue is double d) || (int) d != d)
             {
                 UnityEngine.Debug.LogError($"Config: {key} is not an int");
             }
@@ -99,8 +99,8 @@ public abstract class BaseConfig : IReadOnlyConfig
         var value = defaultVal;
         if (IsInitializedInternal() && HasKey(key))
         {
-            var obj = GetValue(key);
-            if (!(obj is bool b))
+            var configValue = GetValue(key);
+            if (!(configValue is bool b))
             {
                 UnityEngine.Debug.LogError($"Config: {key} is not a bool");
             }
@@ -118,9 +118,9 @@ public abstract class BaseConfig : IReadOnlyConfig
         var value = defaultVal;
         if (IsInitializedInternal() && HasKey(key))
         {
-            var obj = GetValue(key);
+            var configValue = GetValue(key);
             // Unlike GetInt, a value of another type falls back to the default without logging.
-            if (obj is double d) value = (float) d;
+            if (configValue is double d) value = (float) d;
         }
 
         return value;
@@ -247,20 +247,18 @@ public abstract class BaseConfig : IReadOnlyConfig
     
     public bool IsInitialized()
     {
-        var value = config != null;
-        
-        return value;
+        return config != null;
     }
 
     public bool TryGet<T>(string key, out T value)
     {
         if (IsInitializedInternal())
         {
-            var val = GetValue(key);
+            var configValue = GetValue(key);
             // Succeeds only for a non-null value already of type T. No conversion is done.
-            if (val != null && val is T tval)
+            if (configValue != null && configValue is T typedValue)
             {
-                value = tval;
+                value = typedValue;
                 return true;
             }
         }

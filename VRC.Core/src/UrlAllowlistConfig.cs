@@ -23,20 +23,20 @@ public static class UrlAllowlistConfig
             
             // Every entry must be a string, or the cast throws.
             var allDomainStrings = remoteUrlLists.Cast<string>().ToList();
-            foreach (var tmpString in allDomainStrings)
+            foreach (var domain in allDomainStrings)
             {
-                if (!string.IsNullOrEmpty(tmpString))
+                if (!string.IsNullOrEmpty(domain))
                 {
                     // "*.example.com" adds "example.com" to the explicit list and ".example.com"
                     // to the wildcard list.
-                    if (tmpString.StartsWith(@"*."))
+                    if (domain.StartsWith(@"*."))
                     {
-                        domainExplicitAllowlist.Add(tmpString.Substring(2, tmpString.Length - 2));
-                        domainWildcardAllowlist.Add(tmpString.Substring(1, tmpString.Length - 1));
+                        domainExplicitAllowlist.Add(domain.Substring(2, domain.Length - 2));
+                        domainWildcardAllowlist.Add(domain.Substring(1, domain.Length - 1));
                     }
                     else
                     {
-                        domainExplicitAllowlist.Add(tmpString);
+                        domainExplicitAllowlist.Add(domain);
                     }
                 }
             }
