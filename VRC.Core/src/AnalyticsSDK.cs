@@ -276,11 +276,10 @@ namespace VRC.Core
 
             public Json.JObject ToJObject()
             {
-                Json.JObject json = new Json.JObject(
+                return new Json.JObject(
                    new string[] { EVENT_PROP_PACKAGE_ID, EVENT_PROP_PACKAGE_VERSION },
                    new Json.Token[] { (Json.Token)this.packageId, (Json.Token)this.packageVersion }
                 );
-                return json;
             }
         }
 

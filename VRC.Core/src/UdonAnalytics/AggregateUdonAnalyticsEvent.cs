@@ -22,12 +22,12 @@ public class AggregateUdonAnalyticsEvent : UdonAnalyticsEvent
     public static AggregateUdonAnalyticsEvent AggregateEvents(IEnumerable<IUdonAnalyticsEvent> events)
     {
         // Materialized once so the input is enumerated a single time; null or empty input throws.
-        IUdonAnalyticsEvent[] array = events?.ToArray();
-        if (array == null || array.Length == 0)
+        IUdonAnalyticsEvent[] batch = events?.ToArray();
+        if (batch == null || batch.Length == 0)
         {
             throw new ArgumentException("events");
         }
-        IUdonAnalyticsEvent udonAnalyticsEvent = array.First();
-        return new AggregateUdonAnalyticsEvent(udonAnalyticsEvent.WorldId, udonAnalyticsEvent.MetricId, udonAnalyticsEvent.Position, udonAnalyticsEvent.Timestamp, array.Length, array);
+        IUdonAnalyticsEvent firstEvent = batch.First();
+        return new AggregateUdonAnalyticsEvent(firstEvent.WorldId, firstEvent.MetricId, firstEvent.Position, firstEvent.Timestamp, batch.Length, batch);
     }
 }

@@ -39,7 +39,7 @@ public class UdonAnalyticsEvent : IUdonAnalyticsEvent
     {
         // Invariant culture keeps the decimal point fixed, so 1.5 is sent as "1.5" and never "1,5"
         // under a comma-decimal locale.
-        Dictionary<string, Token> value = new Dictionary<string, Token>
+        Dictionary<string, Token> position = new Dictionary<string, Token>
         {
             ["x"] = Position.x.ToString(CultureInfo.InvariantCulture),
             ["y"] = Position.y.ToString(CultureInfo.InvariantCulture),
@@ -51,7 +51,7 @@ public class UdonAnalyticsEvent : IUdonAnalyticsEvent
             ["metricId"] = MetricId,
             ["count"] = (double)Count,
             ["timestamp"] = Timestamp.ToString("O"),
-            ["position"] = Token.FromObject(in value)
+            ["position"] = Token.FromObject(in position)
         };
     }
 }
