@@ -37,7 +37,7 @@ namespace VRC.Core.Services
             // The task returned below finishes only when a callback fires, because SendRequest
             // does not return the response.
             var tcs = new UniTaskCompletionSource<IAvatarsService.GetAvatarsResult>();
-            var dictionary = new Dictionary<string, Token>
+            var parameters = new Dictionary<string, Token>
             {
                 {
                     "n",
@@ -54,89 +54,89 @@ namespace VRC.Core.Services
             // silently dropped.
             if (baseParameters != null)
             {
-                baseParameters.CopyQueryParametersTo(dictionary);
+                baseParameters.CopyQueryParametersTo(parameters);
             }
 
             // The enum name is lower-cased, so All is sent as "all".
-            dictionary.TryAdd("releaseStatus", relStatus.ToString().ToLower());
+            parameters.TryAdd("releaseStatus", relStatus.ToString().ToLower());
 
             if (featured)
-                dictionary.TryAdd("featured", "true");
+                parameters.TryAdd("featured", "true");
             if (search != null)
-                dictionary.TryAdd("search", search);
+                parameters.TryAdd("search", search);
 
             // The zero value of the heading enum means no sort key is sent.
-            if (heading != 0)
+            if (heading != ApiContentModel<ApiAvatar>.SortHeading.None)
             {
                 // ListingDate is special-cased because lower-casing its name would give
                 // "listingdate", not the camel-case "listingDate".
                 if (heading == ApiContentModel<ApiAvatar>.SortHeading.ListingDate)
-                    dictionary.TryAdd("sort", "listingDate");
+                    parameters.TryAdd("sort", "listingDate");
                 else
-                    dictionary.TryAdd("sort", heading.ToString().ToLower());
+                    parameters.TryAdd("sort", heading.ToString().ToLower());
             }
 
             // An order other than Ascending or Descending sends no order key.
             if (order == ApiContentModel<ApiAvatar>.SortOrder.Ascending)
-                dictionary.TryAdd("order", "ascending");
+                parameters.TryAdd("order", "ascending");
             else if (order == ApiContentModel<ApiAvatar>.SortOrder.Descending)
-                dictionary.TryAdd("order", "descending");
+                parameters.TryAdd("order", "descending");
 
             // A null or empty array adds nothing. Otherwise tags are joined with commas, so
             // ["a","b"] becomes "a,b".
             if (tags is { Length: > 0 })
-                dictionary.TryAdd("tag", string.Join(",", tags));
+                parameters.TryAdd("tag", string.Join(",", tags));
 
             if (marketplace != null)
-                dictionary.TryAdd("marketplace", marketplace);
+                parameters.TryAdd("marketplace", marketplace);
 
             // Performance ranks are sent as their enum names without lower-casing, unlike the
             // release status and sort.
             if (performanceRankAtLeast != null)
-                dictionary.TryAdd("performanceAtLeast", performanceRankAtLeast.Value.ToString());
+                parameters.TryAdd("performanceAtLeast", performanceRankAtLeast.Value.ToString());
             if (performanceRank != null)
-                dictionary.TryAdd("performance", performanceRank.Value.ToString());
+                parameters.TryAdd("performance", performanceRank.Value.ToString());
             
             if (styleIds != null && styleIds.Length > 0)
-                dictionary.TryAdd("style", string.Join(",", styleIds));
+                parameters.TryAdd("style", string.Join(",", styleIds));
             
             // Results are limited to the range between MIN_LOADABLE_VERSION and VERSION, both for
             // the Unity version and for the asset API version.
             if (compatibleVersionsOnly)
             {
-                dictionary.TryAdd("maxUnityVersion", ApiContentModel<ApiAvatar>.VERSION.UnityVersion);
-                dictionary.TryAdd("minUnityVersion", ApiContentModel<ApiAvatar>.MIN_LOADABLE_VERSION.UnityVersion);
-                dictionary.TryAdd("maxAssetVersion", ApiContentModel<ApiAvatar>.VERSION.ApiVersion);
-                dictionary.TryAdd("minAssetVersion", ApiContentModel<ApiAvatar>.MIN_LOADABLE_VERSION.ApiVersion);
+                parameters.TryAdd("maxUnityVersion", ApiContentModel<ApiAvatar>.VERSION.UnityVersion);
+                parameters.TryAdd("minUnityVersion", ApiContentModel<ApiAvatar>.MIN_LOADABLE_VERSION.UnityVersion);
+                parameters.TryAdd("maxAssetVersion", ApiContentModel<ApiAvatar>.VERSION.ApiVersion);
+                parameters.TryAdd("minAssetVersion", ApiContentModel<ApiAvatar>.MIN_LOADABLE_VERSION.ApiVersion);
             }
             
             if (includePlatforms != null || excludePlatforms != null)
             {
                 if (includePlatforms != null)
-                    dictionary.TryAdd("platform", includePlatforms);
+                    parameters.TryAdd("platform", includePlatforms);
                 // Include and exclude platforms are independent, so both can be sent together.
                 if (excludePlatforms != null)
-                    dictionary.TryAdd("noplatform", excludePlatforms);
+                    parameters.TryAdd("noplatform", excludePlatforms);
             }
 
             if (user != null)
-                dictionary.TryAdd("userId", user);
+                parameters.TryAdd("userId", user);
 
             // Metadata is always sent, even when it is false, unlike the other flags, which are
             // left out when off.
-            dictionary.TryAdd("metadata", metadata);
+            parameters.TryAdd("metadata", metadata);
 
             var container = new ApiModelListContainer<ApiAvatar>
             {
                 OnSuccess = c =>
                 {
                     // A success callback that carries a non-list container still fails the task.
-                    if (c is ApiModelListContainer<ApiAvatar> apiModelListContainer)
+                    if (c is ApiModelListContainer<ApiAvatar> models)
                     {
                         var result = new IAvatarsService.GetAvatarsResult
                         {
-                            Avatars = apiModelListContainer.ResponseModels,
-                            Total = apiModelListContainer.TotalCount,
+                            Avatars = models.ResponseModels,
+                            Total = models.TotalCount,
                             PassedValidation = c.PassedValidation
                         };
                         tcs.TrySetResult(result);
@@ -150,7 +150,7 @@ namespace VRC.Core.Services
             API.SendRequest("avatars",
                 HTTPMethods.Get,
                 container,
-                dictionary);
+                parameters);
 
             return tcs.Task;
         }
@@ -172,7 +172,7 @@ namespace VRC.Core.Services
             var tcs = new UniTaskCompletionSource<IAvatarsService.GetAvatarsResult>();
             // Add is used here instead of TryAdd. That is safe only while each key below is added
             // at most once, because Add throws on a duplicate key.
-            var dictionary = new Dictionary<string, Token>
+            var parameters = new Dictionary<string, Token>
             {
                 {
                     "releaseStatus",
@@ -188,52 +188,52 @@ namespace VRC.Core.Services
                 }
             };
             if (featured)
-                dictionary.Add("featured", "true");
+                parameters.Add("featured", "true");
             if (search != null)
-                dictionary.Add("search", search);
+                parameters.Add("search", search);
 
             // Every heading is sent as its lower-cased name, except ListingDate, which is sent as
             // the camel-case "listingDate".
-            if (heading != 0)
-                dictionary.Add("sort", heading == ApiContentModel<ApiAvatar>.SortHeading.ListingDate ? "listingDate" : heading.ToString().ToLower());
+            if (heading != ApiContentModel<ApiAvatar>.SortHeading.None)
+                parameters.Add("sort", heading == ApiContentModel<ApiAvatar>.SortHeading.ListingDate ? "listingDate" : heading.ToString().ToLower());
 
             if (order == ApiContentModel<ApiAvatar>.SortOrder.Ascending)
-                dictionary.Add("order", "ascending");
+                parameters.Add("order", "ascending");
             else if (order == ApiContentModel<ApiAvatar>.SortOrder.Descending)
-                dictionary.Add("order", "descending");
+                parameters.Add("order", "descending");
             if (compatibleVersionsOnly)
             {
-                dictionary.Add("maxUnityVersion", ApiContentModel<ApiAvatar>.VERSION.UnityVersion);
-                dictionary.Add("minUnityVersion", ApiContentModel<ApiAvatar>.MIN_LOADABLE_VERSION.UnityVersion);
-                dictionary.Add("maxAssetVersion", ApiContentModel<ApiAvatar>.VERSION.ApiVersion);
-                dictionary.Add("minAssetVersion", ApiContentModel<ApiAvatar>.MIN_LOADABLE_VERSION.ApiVersion);
+                parameters.Add("maxUnityVersion", ApiContentModel<ApiAvatar>.VERSION.UnityVersion);
+                parameters.Add("minUnityVersion", ApiContentModel<ApiAvatar>.MIN_LOADABLE_VERSION.UnityVersion);
+                parameters.Add("maxAssetVersion", ApiContentModel<ApiAvatar>.VERSION.ApiVersion);
+                parameters.Add("minAssetVersion", ApiContentModel<ApiAvatar>.MIN_LOADABLE_VERSION.ApiVersion);
             }
 
             if (includePlatforms != null || excludePlatforms != null)
             {
                 if (includePlatforms != null)
-                    dictionary.Add("platform", includePlatforms);
+                    parameters.Add("platform", includePlatforms);
                 if (excludePlatforms != null)
-                    dictionary.Add("noplatform", excludePlatforms);
+                    parameters.Add("noplatform", excludePlatforms);
             }
 
             // Only null is skipped, so an empty array still adds a "tag" key holding the empty
             // join.
             if (tags != null)
-                dictionary.Add("tag", string.Join(",", tags));
+                parameters.Add("tag", string.Join(",", tags));
             if (user != null)
-                dictionary.Add("userId", user);
+                parameters.Add("userId", user);
 
             var container = new ApiModelListContainer<ApiAvatar>
             {
                 OnSuccess = c =>
                 {
-                    if (c is ApiModelListContainer<ApiAvatar> apiModelListContainer)
+                    if (c is ApiModelListContainer<ApiAvatar> models)
                     {
                         var result = new IAvatarsService.GetAvatarsResult
                         {
-                            Avatars = apiModelListContainer.ResponseModels,
-                            Total = apiModelListContainer.TotalCount,
+                            Avatars = models.ResponseModels,
+                            Total = models.TotalCount,
                             PassedValidation = c.PassedValidation
                         };
                         tcs.TrySetResult(result);
@@ -247,7 +247,7 @@ namespace VRC.Core.Services
             API.SendRequest("avatars/favorites",
                 HTTPMethods.Get,
                 container,
-                dictionary);
+                parameters);
 
             return tcs.Task;
         }
@@ -257,7 +257,7 @@ namespace VRC.Core.Services
         /// </summary>
         public UniTask<IAvatarsService.GetAvatarsResult> GetLicensedAvatars(int number = 10, int offset = 0)
         {
-            var dictionary = new Dictionary<string, Token>
+            var parameters = new Dictionary<string, Token>
             {
                 {
                     "n", number
@@ -272,11 +272,11 @@ namespace VRC.Core.Services
             {
                 OnSuccess = c =>
                 {
-                    if (c is ApiModelListContainer<ApiAvatar> apiModelListContainer)
+                    if (c is ApiModelListContainer<ApiAvatar> models)
                     {
                         var result = new IAvatarsService.GetAvatarsResult
                         {
-                            Avatars = apiModelListContainer.ResponseModels,
+                            Avatars = models.ResponseModels,
                             PassedValidation = c.PassedValidation
                         };
                         tcs.TrySetResult(result);
@@ -290,7 +290,7 @@ namespace VRC.Core.Services
             API.SendRequest("avatars/licensed",
                 HTTPMethods.Get,
                 container,
-                dictionary);
+                parameters);
             return tcs.Task;
         }
         

@@ -17,7 +17,7 @@ namespace VRC.Core.Services
             var tcs = new UniTaskCompletionSource<IReadOnlyList<ApiStoreShelf>>();
             // The visibility filter is sent as its EnumMember string, not its enum name. Listings
             // are always hydrated.
-            var dictionary = new Dictionary<string, BestHTTP.JSON.Json.Token>() {
+            var parameters = new Dictionary<string, BestHTTP.JSON.Json.Token>() {
                 { "storeId", storeID }, 
                 { "fetch", GetEnumMemberValue(shelfVisibilityFilter) }, 
                 { "hydrateListings", true }};
@@ -40,7 +40,7 @@ namespace VRC.Core.Services
             API.SendRequest("economy/store/shelves",
                 BestHTTP.HTTPMethods.Get,
                 container,
-                dictionary,
+                parameters,
                 true,
                 true);
 
