@@ -35,22 +35,22 @@ namespace VRC.Core
 
             //Validate list response
             string text = readTextData();
-            Token t = Decode(text);
+            Token decoded = Decode(text);
             // Accepts either a paged object holding a "results" array or a bare array.
-            if (t.Type == TokenType.Object && t.Object.TryGetValue("results", out Token value) 
+            if (decoded.Type == TokenType.Object && decoded.Object.TryGetValue("results", out Token value) 
                 && value.Type == TokenType.Array)
             {
                 Data = value.TryGetArray();
-                if (t.Object.TryGetValue("totalCount", out Token count)
+                if (decoded.Object.TryGetValue("totalCount", out Token count)
                     && count.Type == TokenType.Number)
                 {
                     // The JSON number is truncated to int.
                     TotalCount = (int)count.Number;
                 }
             }
-            else if (t.Type == TokenType.Array)
+            else if (decoded.Type == TokenType.Array)
             {
-                Data = t.TryGetArray();
+                Data = decoded.TryGetArray();
             }
             else
             {

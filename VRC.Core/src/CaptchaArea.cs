@@ -16,16 +16,16 @@ namespace VRC.Core
             var generateCaptchaRequestTaskCompletionSource = new TaskCompletionSource<(bool, string, string)>();
             ApiDictContainer container = new ApiDictContainer(new string[] { "id", "rawImage" })
             {
-                OnSuccess = delegate(ApiContainer _)
+                OnSuccess = delegate(ApiContainer reply)
                 {
-                    IReadOnlyDictionary<string, BestHTTP.JSON.Json.Token> responseData = ((ApiDictContainer)_).ResponseDictionary;
+                    IReadOnlyDictionary<string, BestHTTP.JSON.Json.Token> responseData = ((ApiDictContainer)reply).ResponseDictionary;
                     // Assumes both "id" and "rawImage" are present and string-typed, as requested
                     // above.
                     generateCaptchaRequestTaskCompletionSource.TrySetResult((true, (string)responseData["id"], (string)responseData["rawImage"]));
                 },
-                OnError = delegate(ApiContainer _)
+                OnError = delegate(ApiContainer reply)
                 {
-                    Logger.LogError($"Failed to generate captcha: {_.Code} - {_.Error}", "API");
+                    Logger.LogError($"Failed to generate captcha: {reply.Code} - {reply.Error}", "API");
                     generateCaptchaRequestTaskCompletionSource.TrySetResult((false, null, null));
                 }
             };
@@ -38,8 +38,8 @@ namespace VRC.Core
 
             // Expects "data:image/png;base64, <payload>", with a space after the comma. Without a
             // space the whole string lands in element 0 and fails the check.
-            var decodeData = image.Split(' ');
-            if (decodeData[0] != "data:image/png;base64,")
+            var imageParts = image.Split(' ');
+            if (imageParts[0] != "data:image/png;base64,")
             {
                 Logger.LogError("Failed to decode captcha.", "API");
                 return (false, null, null);
@@ -52,7 +52,7 @@ namespace VRC.Core
             {
                 // FromBase64String throws on malformed input, and the catch turns that into a
                 // failed result.
-                byte[] decodedImageData = Convert.FromBase64String(decodeData[1]);
+                byte[] decodedImageData = Convert.FromBase64String(imageParts[1]);
                 decodedImage.LoadImage(decodedImageData);
             }
             catch
@@ -74,9 +74,9 @@ namespace VRC.Core
                 {
                     solveCaptchaRequestTaskCompletionSource.TrySetResult(true);
                 },
-                OnError = delegate(ApiContainer _)
+                OnError = delegate(ApiContainer reply)
                 {
-                    Logger.LogError($"Failed Captcha: {_.Code} - {_.Error}", "API");
+                    Logger.LogError($"Failed Captcha: {reply.Code} - {reply.Error}", "API");
                     solveCaptchaRequestTaskCompletionSource.TrySetResult(false);
                 }
             };
