@@ -265,8 +265,7 @@ namespace VRC.Core
             var container = new ApiModelContainer<ApiInventoryItem>()
             {
                 OnSuccess = delegate(ApiContainer c) {
-                    var model = c.Model as ApiInventoryItem;
-                    onSuccess?.Invoke(model);
+                    onSuccess?.Invoke(c.Model as ApiInventoryItem);
                 },
                 OnError = delegate(ApiContainer c) {
                     onError?.Invoke(c.Error);
