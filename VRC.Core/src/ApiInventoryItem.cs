@@ -379,7 +379,7 @@ namespace VRC.Core
             var completionSource = new System.Threading.Tasks.TaskCompletionSource<ApiInventoryItem>();
             // An error completes the task with null rather than a fault, so callers must check for
             // null and the error text is lost.
-            FetchInventoryTemplate(id, c => completionSource.TrySetResult(c), c => completionSource.TrySetResult(null));
+            FetchInventoryTemplate(id, template => completionSource.TrySetResult(template), error => completionSource.TrySetResult(null));
             return await completionSource.Task;
         }
 

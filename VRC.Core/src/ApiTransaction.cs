@@ -78,9 +78,9 @@ namespace VRC.Core
             // Each enum value maps to the server's type names. Deposit covers two of them. For
             // example, [Purchase, Deposit] gives "purchases,sales,credits".
             List<string> types = new List<string>();
-            foreach (ApiTransaction.TransactionType t in transactionTypes)
+            foreach (ApiTransaction.TransactionType transactionType in transactionTypes)
             {
-                switch (t)
+                switch (transactionType)
                 {
                     case ApiTransaction.TransactionType.All:
                     {
@@ -265,9 +265,9 @@ namespace VRC.Core
 
             // Deposit expands to both "sales" and "credits".
             List<string> types = new List<string>();
-            foreach (TransactionType t in transactionTypes)
+            foreach (TransactionType transactionType in transactionTypes)
             {
-                switch (t)
+                switch (transactionType)
                 {
                     case TransactionType.All:
                         {
