@@ -230,16 +230,16 @@ namespace VRC.Core
             if (location == null) location = id;
             if (location == null) return;
 
-            var (itemI, itemJ, itemK, itemL, itemM, itemN) = ExtractInfoFromLocation(location);
+            var (parsedType, parsedRegion, parsedGroupAccessType, parsedNonce, parsedOwnerId, parsedAgeGate) = ExtractInfoFromLocation(location);
 
             // Type is always reset, to Public when no access tag is present, while the other
             // fields are only overwritten when a tag supplies them.
-            type = itemI ?? InstanceAccessType.Public;
-            if (itemJ is { } value) region = value;
-            if (itemK is { } value1) groupAccessType = value1;
-            if (itemL is { } value2) nonce = value2;
-            if (itemM is { } value3) ownerId = value3;
-            if (itemN is { } value4) ageGate = value4;
+            type = parsedType ?? InstanceAccessType.Public;
+            if (parsedRegion is { } newRegion) region = newRegion;
+            if (parsedGroupAccessType is { } newGroupAccessType) groupAccessType = newGroupAccessType;
+            if (parsedNonce is { } newNonce) nonce = newNonce;
+            if (parsedOwnerId is { } newOwnerId) ownerId = newOwnerId;
+            if (parsedAgeGate is { } newAgeGate) ageGate = newAgeGate;
         }
 
         public static (InstanceAccessType? itemI, NetworkRegion? region, string groupAccessType, string nonce, string ownerId, bool?
@@ -247,78 +247,78 @@ namespace VRC.Core
             ExtractInfoFromLocation(string location)
         {
             NetworkRegion? networkRegion = null;
-            string text = null;
-            string text2 = null;
-            string text3 = null;
-            InstanceAccessType? itemI = null;
-            bool? flag = null;
+            string groupAccessType = null;
+            string nonce = null;
+            string ownerId = null;
+            InstanceAccessType? accessType = null;
+            bool? ageGate = null;
             // A null tag list leaves every result null, so SetInstanceAccessTypeFromId falls back
             // to Public and keeps the other fields as they were.
-            var list = ParseTags(location);
-            if (list != null)
+            var tags = ParseTags(location);
+            if (tags != null)
             {
-                bool flag2 = false;
-                foreach (var item in list)
+                bool canRequestInvite = false;
+                foreach (var tag in tags)
                 {
                     // Once a private tag has made the type InviteOnly, later access tags cannot
                     // replace it; before that, the last access tag wins.
-                    if (itemI == InstanceAccessType.Public || itemI.GetValueOrDefault() != InstanceAccessType.InviteOnly)
+                    if (accessType == InstanceAccessType.Public || accessType.GetValueOrDefault() != InstanceAccessType.InviteOnly)
                     {
-                        if (item.Key == "hidden")
+                        if (tag.Key == "hidden")
                         {
-                            itemI = InstanceAccessType.FriendsOfGuests;
+                            accessType = InstanceAccessType.FriendsOfGuests;
                             // The value inside the access tag's parentheses is the owner ID, for
                             // example "friends(usr_x)" gives FriendsOnly with owner "usr_x".
-                            text3 = item.Value;
+                            ownerId = tag.Value;
                         }
-                        else if (item.Key == "friends")
+                        else if (tag.Key == "friends")
                         {
-                            itemI = InstanceAccessType.FriendsOnly;
-                            text3 = item.Value;
+                            accessType = InstanceAccessType.FriendsOnly;
+                            ownerId = tag.Value;
 
                         }
-                        else if (item.Key == "private")
+                        else if (tag.Key == "private")
                         {
-                            itemI = InstanceAccessType.InviteOnly;
-                            text3 = item.Value;
+                            accessType = InstanceAccessType.InviteOnly;
+                            ownerId = tag.Value;
                         }
-                        else if (item.Key == "group")
+                        else if (tag.Key == "group")
                         {
-                            itemI = InstanceAccessType.Group;
-                            text3 = item.Value;
+                            accessType = InstanceAccessType.Group;
+                            ownerId = tag.Value;
                         }
                     }
 
-                    switch (item.Key)
+                    switch (tag.Key)
                     {
                         case "canRequestInvite":
-                            flag2 = true;
+                            canRequestInvite = true;
                             break;
                         case "region":
-                            networkRegion = item.Value.ToNetworkRegion();
+                            networkRegion = tag.Value.ToNetworkRegion();
                             break;
                         // Only the presence of the ageGate tag matters; its value is ignored.
                         case "ageGate":
-                            flag = true;
+                            ageGate = true;
                             break;
                         case "nonce":
-                            text2 = item.Value;
+                            nonce = tag.Value;
                             break;
                         case "groupAccessType":
-                            text = item.Value;
+                            groupAccessType = tag.Value;
                             break;
                     }
                 }
 
                 // canRequestInvite can appear before or after the private tag, so the upgrade to
                 // InvitePlus is applied only after all tags are read.
-                if (flag2 && itemI == InstanceAccessType.InviteOnly)
+                if (canRequestInvite && accessType == InstanceAccessType.InviteOnly)
                 {
-                    itemI = InstanceAccessType.InvitePlus;
+                    accessType = InstanceAccessType.InvitePlus;
                 }
             }
 
-            return (itemI, networkRegion, text, text2, text3, flag);
+            return (accessType, networkRegion, groupAccessType, nonce, ownerId, ageGate);
         }
 
         protected virtual Dictionary<string, Token> BuildRequest()
@@ -425,27 +425,27 @@ namespace VRC.Core
                 return null;
             }
 
-            var list = new List<KeyValuePair<string, string>>();
+            var tags = new List<KeyValuePair<string, string>>();
             // Segments are split on "~", and a segment of the form key(value) becomes a key and
             // value pair; anything else, including the leading instance name, becomes a key with a
             // null value.
-            var strings = idWithTags.Split('~');
-            foreach (var text in strings)
+            var segments = idWithTags.Split('~');
+            foreach (var segment in segments)
             {
-                if (text.Contains("(") && text.EndsWith(")"))
+                if (segment.Contains("(") && segment.EndsWith(")"))
                 {
                     // Only the text up to the second "(" is kept as the value, so a value
                     // containing "(" is cut short.
-                    var strings2 = text.Split('(');
-                    list.Add(new KeyValuePair<string, string>(strings2[0], strings2[1].TrimEnd(')')));
+                    var keyAndValue = segment.Split('(');
+                    tags.Add(new KeyValuePair<string, string>(keyAndValue[0], keyAndValue[1].TrimEnd(')')));
                 }
                 else
                 {
-                    list.Add(new KeyValuePair<string, string>(text, null));
+                    tags.Add(new KeyValuePair<string, string>(segment, null));
                 }
             }
 
-            return list;
+            return tags;
         }
 
         public override string ToString()
