@@ -359,21 +359,21 @@ public class APIGroup : ApiModel
 		ApiModelListContainer<APIGroupMember> container = new ApiModelListContainer<APIGroupMember>();
 		container.OnSuccess = delegate
 		{
-			List<APIGroupInvite> list = new List<APIGroupInvite>();
+			List<APIGroupInvite> invites = new List<APIGroupInvite>();
 			// Only groupId is taken from each member record; the invite's user is always the
 			// userId passed in.
-			List<APIGroupMember> list2 = new List<APIGroupMember>(container.ResponseModels);
-			foreach (APIGroupMember item in list2)
+			List<APIGroupMember> members = new List<APIGroupMember>(container.ResponseModels);
+			foreach (APIGroupMember member in members)
 			{
-				APIGroupInvite aPIGroupInvite = new APIGroupInvite
+				APIGroupInvite invite = new APIGroupInvite
 				{
-					groupId = item.groupId,
+					groupId = member.groupId,
 					state = membershipStatus,
 					userId = userId
 				};
-				list.Add(aPIGroupInvite);
+				invites.Add(invite);
 			}
-			onSuccess?.Invoke(list);
+			onSuccess?.Invoke(invites);
 		};
 		container.OnError = delegate(ApiContainer c)
 		{
@@ -441,8 +441,8 @@ public class APIGroup : ApiModel
 		{
 			// The list container's models are cast directly; the first constructor argument is
 			// passed as null.
-			APIGroupMemberList aPIGroupMemberList = new APIGroupMemberList(null, (List<APIGroupMember>)container.ResponseModels);
-			onSuccess?.Invoke(aPIGroupMemberList);
+			APIGroupMemberList memberList = new APIGroupMemberList(null, (List<APIGroupMember>)container.ResponseModels);
+			onSuccess?.Invoke(memberList);
 		};
 		container.OnError = delegate(ApiContainer c)
 		{
@@ -511,7 +511,7 @@ public class APIGroup : ApiModel
 		dictionary.Add("offset", offset);
 		// The None heading, value 0, sends no sort key and leaves the server default; other
 		// headings are sent lower-cased, so a heading named Foo becomes "foo".
-		if (heading != 0)
+		if (heading != ApiGroupGalleryImage.SortHeading.None)
 		{
 			dictionary.Add("sort", heading.ToString().ToLower());
 		}
@@ -716,11 +716,11 @@ public class APIGroup : ApiModel
 		ApiModelListContainer<APIGroupRole> container = new ApiModelListContainer<APIGroupRole>();
 		container.OnSuccess = delegate
 		{
-			APIGroupRoleList aPIGroupRoleList = new APIGroupRoleList
+			APIGroupRoleList roleList = new APIGroupRoleList
 			{
 				roles = (container.ResponseModels as List<APIGroupRole>)
 			};
-			onSuccess?.Invoke(aPIGroupRoleList);
+			onSuccess?.Invoke(roleList);
 		};
 		container.OnError = delegate(ApiContainer e)
 		{
@@ -763,13 +763,10 @@ public class APIGroup : ApiModel
 			}
 		};
 		Dictionary<string, Token> requestParams = new Dictionary<string, Token>();
-		Dictionary<string, Token> dictionary = requestParams;
-		string key = "groupIds";
-		IEnumerable<string> values = groups;
 		// Group ids are joined with a comma and a space, for example "a, b"; an empty collection
 		// sends an empty string.
-		string text = string.Join(", ", values);
-		dictionary[key] = Token.FromObject(in text);
+		string groupIds = string.Join(", ", groups);
+		requestParams["groupIds"] = Token.FromObject(in groupIds);
 		API.SendGetRequest(endpoint, container, requestParams);
 	}
 
@@ -789,25 +786,25 @@ public class APIGroup : ApiModel
 	{
 		Dictionary<string, Token> dictionary = new Dictionary<string, Token>();
 		string endpoint = "groups";
-		string text = sort.ToString();
+		string sortName = sort.ToString();
 		// Enum names are camel-cased for the API, so MemberCount becomes "memberCount". Every
-		// SortBy name is non-empty, so text[0] is safe.
-		text = char.ToLower(text[0]) + text.Substring(1);
-		bool flag = false;
+		// SortBy name is non-empty, so sortName[0] is safe.
+		sortName = char.ToLower(sortName[0]) + sortName.Substring(1);
+		bool hasQueryOrSort = false;
 		// An empty string still counts as a query; only null omits it.
 		if (query != null)
 		{
 			dictionary.Add("query", query);
-			flag = true;
+			hasQueryOrSort = true;
 		}
-		if (sort != 0)
+		if (sort != SortBy.None)
 		{
-			dictionary.Add("sortBy", text);
-			flag = true;
+			dictionary.Add("sortBy", sortName);
+			hasQueryOrSort = true;
 		}
 		// With neither a query nor a sort, member count is forced as the sort so an unfiltered
 		// listing still has a defined order.
-		if (!flag)
+		if (!hasQueryOrSort)
 		{
 			dictionary.Add("sortBy", "memberCount");
 		}
@@ -828,9 +825,9 @@ public class APIGroup : ApiModel
 				onError?.Invoke(c.Error);
 			}
 		};
-		// 180 matches ListCacheTime, so repeated searches within three minutes can be served from
+		// ListCacheTime is three minutes, so repeated searches within that time can be served from
 		// cache.
-		API.SendRequest(endpoint, HTTPMethods.Get, container, dictionary, useCookies: true, disableCache: false, 180f);
+		API.SendRequest(endpoint, HTTPMethods.Get, container, dictionary, useCookies: true, disableCache: false, ListCacheTime);
 	}
 
 	public static void ExecuteSearch(Action<ApiSearchGroupResults> onSuccess, Action<string> onError, string query, SortBy sort, int offset = 0, int count = 30, Order order = Order.Desc)
@@ -848,22 +845,22 @@ public class APIGroup : ApiModel
 			},
 			{ "includeUnsearchable", false }
 		};
-		string text = sort.ToString();
-		text = char.ToLower(text[0]) + text.Substring(1);
-		bool flag = false;
+		string sortName = sort.ToString();
+		sortName = char.ToLower(sortName[0]) + sortName.Substring(1);
+		bool hasQueryOrSort = false;
 		if (query != null)
 		{
 			dictionary.Add("query", query);
-			flag = true;
+			hasQueryOrSort = true;
 		}
-		if (sort != 0)
+		if (sort != SortBy.None)
 		{
-			dictionary.Add("sortBy", text);
-			flag = true;
+			dictionary.Add("sortBy", sortName);
+			hasQueryOrSort = true;
 		}
 		// Same fallback as the list overload: with no query or sort, results are sorted by member
 		// count.
-		if (!flag)
+		if (!hasQueryOrSort)
 		{
 			dictionary.Add("sortBy", "memberCount");
 		}
@@ -879,6 +876,6 @@ public class APIGroup : ApiModel
 				onError?.Invoke(c.Error);
 			}
 		};
-		API.SendRequest("groups", HTTPMethods.Get, container, dictionary, useCookies: true, disableCache: false, 180f);
+		API.SendRequest("groups", HTTPMethods.Get, container, dictionary, useCookies: true, disableCache: false, ListCacheTime);
 	}
 }
