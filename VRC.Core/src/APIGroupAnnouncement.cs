@@ -52,13 +52,13 @@ namespace VRC.Core
                 return;
             }
 
-            var c = new ApiContainer
+            var container = new ApiContainer
             {
                 OnSuccess = _ => onSuccess?.Invoke(),
                 OnError = c => onError?.Invoke(c.Error),
             };
             // PUT carries no body; the post ID in the route is the whole payload.
-            API.SendPutRequest<ApiContainer>($"groups/{groupId}/member/post/{id}", c);
+            API.SendPutRequest<ApiContainer>($"groups/{groupId}/member/post/{id}", container);
         }
     }
 }

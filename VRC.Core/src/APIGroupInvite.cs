@@ -19,13 +19,13 @@ namespace VRC.Core
             var route = $"groups/{groupId}/requests";
 
             // Callbacks are optional, so a missing handler makes the result silently ignored.
-            var c = new ApiContainer
+            var container = new ApiContainer
             {
                 OnSuccess = _ => onSuccess?.Invoke(),
                 OnError = c => onError?.Invoke(c.Error),
             };
             // Sends a DELETE to the group's requests route with no request body.
-            API.SendDeleteRequest(route, c, null);
+            API.SendDeleteRequest(route, container, null);
         }
     }
 }

@@ -12,29 +12,28 @@ namespace VRC.Core
         /// </summary>
         public static void GetLocations(string userId, Action<APIGroupLocations> success, Action<string> error = null)
         {
-            var c = new ApiModelContainer<APIGroupLocations>
+            var container = new ApiModelContainer<APIGroupLocations>
             {
                 OnSuccess = c =>
                 {
-                    var location = c.Model as APIGroupLocations;
-                    if (location != null)
+                    var locations = c.Model as APIGroupLocations;
+                    if (locations != null)
                     {
                         // Rebuilt on every successful fetch, so it always matches the instances
                         // just received.
-                        location.sortedLocations = new Dictionary<string, IList<ApiWorldInstance>>();
-                        if (location.instances != null)
-                            foreach (var apiWorldInstance in location.instances)
+                        locations.sortedLocations = new Dictionary<string, IList<ApiWorldInstance>>();
+                        if (locations.instances != null)
+                            foreach (var instance in locations.instances)
                             {
-                                var instance = apiWorldInstance;
                                 // Groups instances by ownerId; an instance with a null ownerId
                                 // would throw from the dictionary.
-                                if (location.sortedLocations.TryGetValue(instance.ownerId, out var value))
-                                    value.Add(instance);
+                                if (locations.sortedLocations.TryGetValue(instance.ownerId, out var ownerInstances))
+                                    ownerInstances.Add(instance);
                                 else
-                                    location.sortedLocations.Add(instance.ownerId, new List<ApiWorldInstance> {instance});
+                                    locations.sortedLocations.Add(instance.ownerId, new List<ApiWorldInstance> {instance});
                             }
 
-                        success?.Invoke(location);
+                        success?.Invoke(locations);
                     }
                     else
                     {
@@ -45,7 +44,7 @@ namespace VRC.Core
                 },
                 OnError = c => error?.Invoke(c.Error)
             };
-            API.SendGetRequest($"users/{userId}/instances/groups", c);
+            API.SendGetRequest($"users/{userId}/instances/groups", container);
         }
 
         [ApiField]

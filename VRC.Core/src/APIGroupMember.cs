@@ -135,12 +135,12 @@ namespace VRC.Core
         public void FetchGroup(Action<APIGroup> onSuccess = null, Action<string> onError = null, bool disableCache = false)
         {
             var route = $"groups/{groupId}?includeRoles=true";
-            var c = new ApiModelContainer<APIGroup>
+            var container = new ApiModelContainer<APIGroup>
             {
                 OnSuccess = c => onSuccess?.Invoke(c.Model as APIGroup),
                 OnError = c => onError?.Invoke(c.Error),
             };
-            API.SendGetRequest(route, c, null, disableCache);
+            API.SendGetRequest(route, container, null, disableCache);
         }
      
         /// <summary>
@@ -149,12 +149,12 @@ namespace VRC.Core
         public static void GetRepresentation(string userId, Action<APIGroupMember> onSuccess = null, Action<string> onError = null)
         {
             var route = $"users/{userId}/groups/represented";
-            var c = new ApiModelContainer<APIGroupMember>
+            var container = new ApiModelContainer<APIGroupMember>
             {
                 OnSuccess = c => onSuccess?.Invoke(c.Model as APIGroupMember),
                 OnError = c => onError?.Invoke(c.Error),
             };
-            API.SendGetRequest(route, c);
+            API.SendGetRequest(route, container);
         }
     }
 }
