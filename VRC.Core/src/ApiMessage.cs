@@ -36,8 +36,7 @@ namespace VRC.Core
           }
         };
     /// <summary>
-    /// Limit applied by truncatedMessage, which repeats the literal 64 rather than using this
-    /// constant; change both together.
+    /// Limit applied by truncatedMessage.
     /// </summary>
     private const int MaxMessageLength = 64;
 
@@ -78,24 +77,18 @@ namespace VRC.Core
     {
       ApiModelListContainer<ApiMessage> callback = new ApiModelListContainer<ApiMessage>()
       {
-        OnSuccess = (Action<ApiContainer>) (c =>
+        OnSuccess = c =>
         {
-          Action<IEnumerable<ApiMessage>> action = successCallback;
-          if (action == null)
-            return;
-          action(((ApiModelListContainer<ApiMessage>) c).ResponseModels);
-        }),
-        OnError = (Action<ApiContainer>) (c =>
+          successCallback?.Invoke(((ApiModelListContainer<ApiMessage>) c).ResponseModels);
+        },
+        OnError = c =>
         {
-          Action<string> action = errorCallback;
-          if (action == null)
-            return;
-          action(c.Error);
-        })
+          errorCallback?.Invoke(c.Error);
+        }
       };
       // The trailing true is passed to SendGetRequest positionally, unlike the named disableCache
       // flag in ApiLicense.
-      API.SendGetRequest("message/" + userId + "/" + ApiMessage.messageTypeToMessageAPI[messageType], (ApiContainer) callback, (Dictionary<string, Token>) null, true);
+      API.SendGetRequest("message/" + userId + "/" + ApiMessage.messageTypeToMessageAPI[messageType], callback, null, true);
     }
 
     public static void DeleteAllMessages(
@@ -114,24 +107,18 @@ namespace VRC.Core
     {
       ApiModelListContainer<ApiMessage> callback = new ApiModelListContainer<ApiMessage>()
       {
-        OnSuccess = (Action<ApiContainer>) (c =>
+        OnSuccess = c =>
         {
-          Action<IEnumerable<ApiMessage>> action = successCallback;
-          if (action == null)
-            return;
-          action(((ApiModelListContainer<ApiMessage>) c).ResponseModels);
-        }),
-        OnError = (Action<ApiContainer>) (c =>
+          successCallback?.Invoke(((ApiModelListContainer<ApiMessage>) c).ResponseModels);
+        },
+        OnError = c =>
         {
-          Action<string> action = errorCallback;
-          if (action == null)
-            return;
-          action(c.Error);
-        })
+          errorCallback?.Invoke(c.Error);
+        }
       };
       // Deletes every slot of this type for the user; the response is handled as a list of
       // messages.
-      API.SendDeleteRequest("message/" + userId + "/" + ApiMessage.messageTypeToMessageAPI[messageType], (ApiContainer) callback);
+      API.SendDeleteRequest("message/" + userId + "/" + ApiMessage.messageTypeToMessageAPI[messageType], callback);
     }
 
     public static void DeleteMessageInSlot(
@@ -152,24 +139,18 @@ namespace VRC.Core
     {
       ApiModelListContainer<ApiMessage> callback = new ApiModelListContainer<ApiMessage>()
       {
-        OnSuccess = (Action<ApiContainer>) (c =>
+        OnSuccess = c =>
         {
-          Action<IEnumerable<ApiMessage>> action = successCallback;
-          if (action == null)
-            return;
-          action(((ApiModelListContainer<ApiMessage>) c).ResponseModels);
-        }),
-        OnError = (Action<ApiContainer>) (c =>
+          successCallback?.Invoke(((ApiModelListContainer<ApiMessage>) c).ResponseModels);
+        },
+        OnError = c =>
         {
-          Action<string> action = errorCallback;
-          if (action == null)
-            return;
-          action(c.Error);
-        })
+          errorCallback?.Invoke(c.Error);
+        }
       };
       // Same path as the delete-all call plus the slot number, e.g. slot 2 of Response becomes
       // message/{userId}/response/2.
-      API.SendDeleteRequest("message/" + userId + "/" + ApiMessage.messageTypeToMessageAPI[messageType] + "/" + slot.ToString(), (ApiContainer) callback);
+      API.SendDeleteRequest("message/" + userId + "/" + ApiMessage.messageTypeToMessageAPI[messageType] + "/" + slot.ToString(), callback);
     }
 
     public static void SetMessageInSlot(
@@ -192,26 +173,20 @@ namespace VRC.Core
     {
       ApiModelListContainer<ApiMessage> callback = new ApiModelListContainer<ApiMessage>()
       {
-        OnSuccess = (Action<ApiContainer>) (c =>
+        OnSuccess = c =>
         {
-          Action<IEnumerable<ApiMessage>> action = successCallback;
-          if (action == null)
-            return;
-          action(((ApiModelListContainer<ApiMessage>) c).ResponseModels);
-        }),
-        OnError = (Action<ApiContainer>) (c =>
+          successCallback?.Invoke(((ApiModelListContainer<ApiMessage>) c).ResponseModels);
+        },
+        OnError = c =>
         {
-          Action<string> action = errorCallback;
-          if (action == null)
-            return;
-          action(c.Error);
-        })
+          errorCallback?.Invoke(c.Error);
+        }
       };
       // The text is sent as given, with no truncation here; callers wanting the 64-character limit
       // must run truncatedMessage first.
       Dictionary<string, Token> data = new Dictionary<string, Token>();
-      data["message"] = (Token) messageText;
-      API.SendPutRequest("message/" + userId + "/" + ApiMessage.messageTypeToMessageAPI[messageType] + "/" + slot.ToString(), (ApiContainer) callback, data);
+      data["message"] = messageText;
+      API.SendPutRequest("message/" + userId + "/" + ApiMessage.messageTypeToMessageAPI[messageType] + "/" + slot.ToString(), callback, data);
     }
 
     /// <summary>
@@ -222,12 +197,12 @@ namespace VRC.Core
     {
       if (string.IsNullOrEmpty(statusString))
         return "";
-      return statusString.Length <= 64 ? statusString : statusString.Substring(0, 64);
+      return statusString.Length <= MaxMessageLength ? statusString : statusString.Substring(0, MaxMessageLength);
     }
 
     public override string ToString()
     {
-      return string.Format("[id: {0}; slot: {1}; messageType: {2}; message: {3};]", (object) this.id, (object) this.slot, (object) this.messageType, (object) this.message);
+      return string.Format("[id: {0}; slot: {1}; messageType: {2}; message: {3};]", this.id, this.slot, this.messageType, this.message);
     }
 
     public enum MessageType
