@@ -50,36 +50,27 @@ namespace VRC.Core
 		/// <param name="errorCallback">Action executed when an error occurs while uploading</param>
 		public static void UploadSticker(byte[] rawTextureData, string animationStyle, string maskTag, System.Action<ApiModelContainer<APISticker>> successCallback, System.Action<string> errorCallback)
 		{
-			// Either callback may be null; each is copied to a local and checked before it is
-			// called.
+			// Either callback may be null; each is checked before it is called.
 			ApiModelContainer<APISticker> apiModelContainer = new ApiModelContainer<APISticker>
 			{
 				OnSuccess = delegate (ApiContainer c)
 				{
-					System.Action<ApiModelContainer<APISticker>> action = successCallback;
-					if (action != null)
-					{
-						action(c as ApiModelContainer<APISticker>);
-					}
+					successCallback?.Invoke(c as ApiModelContainer<APISticker>);
 				},
 				OnError = delegate (ApiContainer c)
 				{
-					System.Action<string> action = errorCallback;
-					if (action != null)
-					{
-						action(c.Error);
-					}
+					errorCallback?.Invoke(c.Error);
 				}
 			};
-			HTTPMultiPartForm httpmultiPartForm = new HTTPMultiPartForm();
+			HTTPMultiPartForm multipartForm = new HTTPMultiPartForm();
 			// The bytes are sent as image/png under the file name sticker, so they must already be
 			// PNG-encoded.
-			httpmultiPartForm.AddBinaryData("file", rawTextureData, "sticker", "image/png");
+			multipartForm.AddBinaryData("file", rawTextureData, "sticker", "image/png");
 			// Every upload from this class goes to file/image with the tag sticker.
-			httpmultiPartForm.AddField("tag", "sticker");
-			httpmultiPartForm.AddField("animationStyle", animationStyle);
-			httpmultiPartForm.AddField("maskTag", maskTag);
-			API.SendPostFormRequest(endpoint, apiModelContainer, httpmultiPartForm, null, false, UpdateDelegator.JobPriority.ApiMetadata, null);
+			multipartForm.AddField("tag", "sticker");
+			multipartForm.AddField("animationStyle", animationStyle);
+			multipartForm.AddField("maskTag", maskTag);
+			API.SendPostFormRequest(endpoint, apiModelContainer, multipartForm, null, false, UpdateDelegator.JobPriority.ApiMetadata, null);
 		}
 
 		/// <summary>
@@ -92,35 +83,27 @@ namespace VRC.Core
 			{
 				OnSuccess = delegate (ApiContainer c)
 				{
-					System.Action<ApiModelContainer<ApiFile>> action = successCallback;
-					if (action != null)
-					{
-						action(c as ApiModelContainer<ApiFile>);
-					}
+					successCallback?.Invoke(c as ApiModelContainer<ApiFile>);
 				},
 				OnError = delegate (ApiContainer c)
 				{
-					System.Action<string> action = errorCallback;
-					if (action != null)
-					{
-						action(c.Error);
-					}
+					errorCallback?.Invoke(c.Error);
 				}
 			};
-			HTTPMultiPartForm httpmultiPartForm = new HTTPMultiPartForm();
-			httpmultiPartForm.AddBinaryData("file", rawTextureData, "sticker", "image/png");
-			httpmultiPartForm.AddField("tag", "sticker");
-			httpmultiPartForm.AddField("maskTag", maskTag);
+			HTTPMultiPartForm multipartForm = new HTTPMultiPartForm();
+			multipartForm.AddBinaryData("file", rawTextureData, "sticker", "image/png");
+			multipartForm.AddField("tag", "sticker");
+			multipartForm.AddField("maskTag", maskTag);
 			// The frame fields are sent only when frames is above 1. With 0 or 1 frames the form
 			// matches a still upload, and fps and loopStyle are dropped. With frames 4 and fps 12,
 			// the form sends "4" and "12" as text.
 			if (frames > 1)
 			{
-				httpmultiPartForm.AddField("frames", $"{frames}");
-				httpmultiPartForm.AddField("framesOverTime", $"{fps}");
-				httpmultiPartForm.AddField("loopStyle", loopStyle);
+				multipartForm.AddField("frames", $"{frames}");
+				multipartForm.AddField("framesOverTime", $"{fps}");
+				multipartForm.AddField("loopStyle", loopStyle);
 			}
-			API.SendPostFormRequest(endpoint, apiModelContainer, httpmultiPartForm, null, false, UpdateDelegator.JobPriority.ApiMetadata, null);
+			API.SendPostFormRequest(endpoint, apiModelContainer, multipartForm, null, false, UpdateDelegator.JobPriority.ApiMetadata, null);
 		}
 	}
 }

@@ -131,18 +131,18 @@ namespace VRC.Core
             queryParams.Add("offset", offset); // DONTLOC
             ApiModelListContainer<ApiPrint> responseContainer = new ApiModelListContainer<ApiPrint>();
             // The as-cast gives null when ResponseModels is not a List<ApiPrint>.
-            responseContainer.OnSuccess = c => successCallback?.Invoke((responseContainer).ResponseModels as List<ApiPrint>);
+            responseContainer.OnSuccess = c => successCallback?.Invoke(responseContainer.ResponseModels as List<ApiPrint>);
             responseContainer.OnError = c => errorCallback?.Invoke(c.Error);
-            API.SendGetRequest(url, (ApiContainer) responseContainer, queryParams, true);
+            API.SendGetRequest(url, responseContainer, queryParams, true);
         }
         
         public static void GetPrint(string printId, Action<ApiPrint> successCallback, Action<string> errorCallback)
         {
             string url = $"prints/{printId}"; // DONTLOC
             ApiModelContainer<ApiPrint> responseContainer = new ApiModelContainer<ApiPrint>();
-            responseContainer.OnSuccess = c => successCallback?.Invoke((responseContainer).Model as ApiPrint);
+            responseContainer.OnSuccess = c => successCallback?.Invoke(responseContainer.Model as ApiPrint);
             responseContainer.OnError = c => errorCallback?.Invoke(c.Error);
-            API.SendGetRequest(url, (ApiContainer) responseContainer, null, false);
+            API.SendGetRequest(url, responseContainer, null, false);
         }
 
         public class PrintFile : ApiModel
