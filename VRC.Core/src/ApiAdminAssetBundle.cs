@@ -68,9 +68,9 @@ namespace VRC.Core
             
             // The first package whose platform matches case-insensitively wins. unityPackages must
             // be non-null here, and null is returned when nothing matches.
-            foreach ( ApiAdminAssetBundleFile blob in unityPackages ) {
-                if ( String.Equals(blob.platform, currentPlatformString, StringComparison.CurrentCultureIgnoreCase) ) {
-                    return blob;
+            foreach ( ApiAdminAssetBundleFile package in unityPackages ) {
+                if ( String.Equals(package.platform, currentPlatformString, StringComparison.CurrentCultureIgnoreCase) ) {
+                    return package;
                 }
             }
             

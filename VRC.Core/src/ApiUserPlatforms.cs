@@ -23,7 +23,7 @@ namespace VRC.Core
             {
                 OnSuccess = (c) =>
                 {
-                    var platforms = new ApiUserPlatforms();
+                    var userPlatforms = new ApiUserPlatforms();
 
                     (c as ApiModelContainer<ApiUserPlatformList>).setFromContainer(c);
 
@@ -35,21 +35,21 @@ namespace VRC.Core
                         {
                             // Matching is exact and case-sensitive; "Android" would not match.
                             case "standalonewindows":
-                                platforms.platforms |= ApiModel.SupportedPlatforms.StandaloneWindows;
+                                userPlatforms.platforms |= ApiModel.SupportedPlatforms.StandaloneWindows;
                                 break;
                             case "android":
-                                platforms.platforms |= ApiModel.SupportedPlatforms.Android;
+                                userPlatforms.platforms |= ApiModel.SupportedPlatforms.Android;
                                 break;
                             case "ios":
-                                platforms.platforms |= ApiModel.SupportedPlatforms.iOS;
+                                userPlatforms.platforms |= ApiModel.SupportedPlatforms.iOS;
                                 break;
                         }
                     }
 
                     // The last successful fetch overwrites this static, even when it was for
                     // another user.
-                    CurrentUserPlatforms = platforms;
-                    onSuccess?.Invoke(platforms);
+                    CurrentUserPlatforms = userPlatforms;
+                    onSuccess?.Invoke(userPlatforms);
                 },
                 OnError = (c) =>
                 {
