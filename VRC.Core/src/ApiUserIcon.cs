@@ -36,8 +36,7 @@ namespace VRC.Core
         }
 
         /// <summary>
-        /// userId is accepted but never added to the request. Any order value other than the two
-        /// named ones sends no "order" parameter.
+        /// Any order value other than the two named ones sends no "order" parameter.
         /// </summary>
         public static void FetchList(Action<IEnumerable<ApiUserIcon>> successCallback, Action<string> errorCallback, int number = 10,
             int offset = 0, string userId = null, SortHeading heading = SortHeading.None, SortOrder order = SortOrder.Descending, bool disableCache = false)

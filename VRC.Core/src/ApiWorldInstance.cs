@@ -242,7 +242,7 @@ namespace VRC.Core
             if (parsedAgeGate is { } newAgeGate) ageGate = newAgeGate;
         }
 
-        public static (InstanceAccessType? itemI, NetworkRegion? region, string groupAccessType, string nonce, string ownerId, bool?
+        public static (InstanceAccessType? accessType, NetworkRegion? region, string groupAccessType, string nonce, string ownerId, bool?
                 ageGate)
             ExtractInfoFromLocation(string location)
         {
