@@ -96,7 +96,7 @@ namespace Security.Tests
             Near(expected * Vector3.up, actual * Vector3.up);
         }
 
-        // Job 1: each of the six inspectors draws its controls, its own between the shared ones.
+        // Each of the six inspectors draws its controls, its own between the shared ones.
         [Theory]
         [InlineData(typeof(VRCPositionConstraint), "", "Position At Rest,Position Offset,Freeze Position Axes,X,Y,Z")]
         [InlineData(typeof(VRCRotationConstraint), "", "Rotation At Rest,Rotation Offset,Freeze Rotation Axes,X,Y,Z")]
@@ -117,7 +117,7 @@ namespace Security.Tests
                 string.Join(",", Labels().Skip(1)));
         }
 
-        // Job 1: the edit-mode warning while the setting is off (constraints then wait for Play mode), and the Freeze To
+        // The edit-mode warning while the setting is off (constraints then wait for Play mode), and the Freeze To
         // World warning while no axis is affected, for one target or several; a look-at constraint affects every axis.
         [Fact]
         public void InspectorWarnsWhenEditModeIsOffOrFreezeAffectsNoAxis()
@@ -161,7 +161,7 @@ namespace Security.Tests
             Assert.DoesNotContain(GUIHost.Log, line => line.Contains("HelpBox"));
         }
 
-        // Job 1: Aim's World Up Type and LookAt's Use Up Object choose the fields drawn under them.
+        // Aim's World Up Type and LookAt's Use Up Object choose the fields drawn under them.
         [Fact]
         public void WorldUpFieldsFollowTheirSwitches()
         {
@@ -191,7 +191,7 @@ namespace Security.Tests
             Assert.True(lookAt.UseUpTransform);
         }
 
-        // Job 2: Activate keeps the pose (the offsets are baked) and sets Is Active and Lock; Zero snaps the target to
+        // Activate keeps the pose (the offsets are baked) and sets Is Active and Lock; Zero snaps the target to
         // its source and sets them too.
         [Fact]
         public void ActivateKeepsThePoseAndZeroSnapsToTheSources()
@@ -233,7 +233,7 @@ namespace Security.Tests
             Assert.Equal(Zero, constraint.PositionAtRest);
         }
 
-        // Job 3: an at-rest edit moves the target; an offset edit (the kind's own, or a parent source's) re-solves with
+        // An at-rest edit moves the target; an offset edit (the kind's own, or a parent source's) re-solves with
         // the new offset; with no edit and Lock off, the current pose is baked back, and an update keeps it.
         [Fact]
         public void AtRestAndOffsetEditsMoveTheTargetAndAnUnlockedPoseIsBakedBack()
@@ -277,7 +277,7 @@ namespace Security.Tests
             Near(Quaternion.identity, parent.transform.rotation);
         }
 
-        // Job 4: the weight slider sets the weight the solve blends by and keeps it within 0..1; Free edit takes any
+        // The weight slider sets the weight the solve blends by and keeps it within 0..1; Free edit takes any
         // weight, and an inspector opened on a weight outside 0..1 starts in free edit and keeps it.
         [Fact]
         public void WeightSliderAndFreeEdit()
@@ -311,7 +311,7 @@ namespace Security.Tests
             Assert.Equal(3f, constraint.GlobalWeight);
         }
 
-        // Job 5: the sources list: dropping objects on its header, each source's transform, weight and offsets, "+" and
+        // The sources list: dropping objects on its header, each source's transform, weight and offsets, "+" and
         // "-", reordering, and the length field, past sixteen sources into the overflow list and back.
         [Fact]
         public void SourcesListAddsRemovesReordersAndResizes()
@@ -388,7 +388,7 @@ namespace Security.Tests
             Assert.Same(a, constraint.Sources[1].SourceTransform);
         }
 
-        // Job 6: moving the sources and calling UpdateConstraints moves the target to their weighted average, on the
+        // Moving the sources and calling UpdateConstraints moves the target to their weighted average, on the
         // axes the inspector's freeze toggles leave on; the others hold their at-rest value.
         [Fact]
         public void PositionSolveBlendsSourcesByWeightOnTheAffectedAxes()
@@ -589,7 +589,7 @@ namespace Security.Tests
             Near(new Vector3(-2f, 2f, 0f), constraint.transform.position);
         }
 
-        // Job 7: the editor's load hook starts the constraint manager however often it runs, the reload event stops it
+        // The editor's load hook starts the constraint manager however often it runs, the reload event stops it
         // (constraints no longer update) and the next load starts it again.
         [Fact]
         public void LoadHookStartsTheManagerAndTheReloadEventStopsIt()

@@ -18,7 +18,7 @@ namespace Security.Tests
             GUIHost.ClearInput();
         }
 
-        // Job: the project settings inspector draws the asset's fields and its button fills the collision array.
+        // The project settings inspector draws the asset's fields and its button fills the collision array.
         [Fact]
         public void UpdateCollisionArrayButtonCopiesThePhysicsLayerMatrix()
         {

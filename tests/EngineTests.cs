@@ -14,7 +14,7 @@ namespace Security.Tests
             Assert.True((expected - actual).magnitude < 1e-4f, "expected " + expected + " but was " + actual);
         }
 
-        // Job 1: the global shim of 001 forwards to VRC.Core.ExtensionMethods.
+        // The global shim forwards to VRC.Core.ExtensionMethods.
         [Fact]
         public void LegacyShimForwardsToCoreExtensionMethods()
         {
@@ -52,7 +52,7 @@ namespace Security.Tests
             Assert.Equal("Dictionary<String, Int32>.KeyCollection", typeof(Dictionary<string, int>.KeyCollection).GetFriendlyGenericTypeName());
         }
 
-        // Job 2: every SDK3 component goes on a game object; RequireComponent and DisallowMultipleComponent hold.
+        // Every SDK3 component goes on a game object; RequireComponent and DisallowMultipleComponent hold.
         [Fact]
         public void Sdk3ComponentsAddThroughAddComponent()
         {
