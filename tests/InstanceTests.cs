@@ -67,8 +67,9 @@ namespace Security.Tests
                 """);
             var model = new ApiWorldInstance(mine) { displayName = "Mine" };
 
-            var created = await StandInServer.Call<ApiWorldInstance>(done => model.CreateOrFetch(done, _ => done(null)));
+            // The interval counts from the start of the first post, so the clock starts before it.
             var clock = Stopwatch.StartNew();
+            var created = await StandInServer.Call<ApiWorldInstance>(done => model.CreateOrFetch(done, _ => done(null)));
             var fetched = await Task.Run(async () => await ApiWorldInstance.CreateOrFetchAsync(other)).WaitAsync(TimeSpan.FromSeconds(10));
             clock.Stop();
 
